@@ -1,0 +1,7 @@
+namespace DRABETRO.CommonLibrary.TorlaLor.ResponseXml
+{
+    public enum ResponseXmlReturnState
+    {
+        OK  , FAIL
+    }
+}

@@ -1,0 +1,8 @@
+namespace DRABETRO.AlriLia.ClassLibrary {
+    
+    
+    #pragma warning disable 1591
+
+    public class XmlSchemaException {
+    }
+}
