@@ -82,7 +82,7 @@ namespace DRABETRO.CommonLibrary
         /// </summary>
         /// <param name="testString">정수형으로 변환 할 수 있는지 테스트 할 문자열</param>
         /// <returns>문자열을 정수로 변환 할 수 있는지 여부</returns>
-        public static bool IsParsableToInt(string testString)
+        public static bool IsParsableToInt(this string testString)
         {
             int valInt;
             return Int32.TryParse(testString, out valInt);
@@ -93,7 +93,7 @@ namespace DRABETRO.CommonLibrary
         /// </summary>
         /// <param name="testString">불리언으로 변환 할 수 있는지 테스트 할 문자열</param>
         /// <returns>문자열을 불리언으로 변환 할 수 있는지 여부</returns>
-        public static bool IsParsableToBool(string testString)
+        public static bool IsParsableToBool(this string testString)
         {
             bool valBool;
             return Boolean.TryParse(testString, out valBool);
@@ -283,7 +283,7 @@ namespace DRABETRO.CommonLibrary
         /// </summary>
         /// <param name="sInput">대상 문자열</param>
         /// <returns>replace한 문자열</returns>
-        public static string AddQuotation(string sInput)
+        public static string AddQuotation(this string sInput)
         {
             if (sInput == null)
                 sInput = "";

@@ -95,7 +95,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
                 Document pdfDoc = new Document(PageSize.A4.Rotate(), 5f, 5f, 5f, 5f);
 
-                HTMLWorker htmlWorker = new HTMLWorker(pdfDoc);
+                HtmlWorker htmlWorker = new HtmlWorker(pdfDoc);
                 PdfWriter.GetInstance(pdfDoc, Response.OutputStream);
 
                 pdfDoc.Open();

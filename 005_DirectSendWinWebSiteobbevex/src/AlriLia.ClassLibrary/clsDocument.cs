@@ -330,6 +330,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             if (prResultInfo.IsError) throw new Exception(prResultInfo.ReturnMessage);
                             sIssueId = prResultInfo.ReturnValue.ToString();
                         }
+                    }
 
 
                     #endregion
@@ -1172,7 +1173,6 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     #endregion
 
                     #endregion
-                    }
 
                     #region 수정세액감면 처리
 

@@ -21,6 +21,16 @@ namespace DRABETRO.CommonLibrary
             set { m_sCharset = value; }
         }
 
+        public void sendResponse(string sRetCode, string sRetMsg)
+        {
+            sendResponse(sRetCode, sRetMsg, null, null);
+        }
+
+        public void sendResponse(string sRetCode, string sRetMsg, ArrayList alDataResult)
+        {
+            sendResponse(sRetCode, sRetMsg, alDataResult, null);
+        }
+
         public void sendResponse(string sRetCode, string sRetMsg, ArrayList alDataResult, string sAppendNodes)
         {
             StringBuilder sbResponseXML = new StringBuilder();

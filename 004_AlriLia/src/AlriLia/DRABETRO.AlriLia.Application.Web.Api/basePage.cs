@@ -85,7 +85,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 string sExCompSeq = string.Empty;
                 string sError = string.Empty;
 
-                bool result = clsDocument.CheckDocAccKey(sRegKey, ref sSinchNo, ref sSvcKey, ref sExCompSeq, ref sError);
+                bool result = clsDocument.CheckDocAccKey(sRegKey, out sSinchNo, out sSvcKey, out sExCompSeq, out sError);
 
                 if (!result)
                 {
@@ -185,7 +185,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             }
         }
 
-        protected void Page_UnLoad(Object sender, EventArgs e)
+        protected void Page_Unload(Object sender, EventArgs e)
         {
             //SQL 연결 해제
             if (sqlConn != null)

@@ -95,7 +95,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
       doCheckError(ref procReturnInfo);
 
-      XmlDocument resultXml = procReturnInfo.ReturnValue as XmlDocument; // XmlDocument 는 resultXml 변수 담음
+      XmlDocument resultXml = (procReturnInfo.ReturnValue as drabetroHashtable)["xmldoc"] as XmlDocument; // XmlDocument 는 resultXml 변수 담음
 
       string innerText = resultXml.InnerXml;
       innerText = StringLib.Base64Encode(innerText, "UTF-8");

@@ -69,7 +69,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 ReadApiResult readResult = configApiWrapper.ReadAllWithoutMasterKey();
 
                 // config 요청이 정상 처리되지 않았을 경우, 예외를 throw 한다.
-                if (readResult.ReturnState == ApiReturnState.Fail)
+                if (readResult.ReturnState == ApiReturnState.FAIL)
                     throw new ApiWebAppException("Config 웹 응용프로그램으로부터 설정을 읽어오는데 실패 했습니다. " +
                         "내부 오류 메시지:(" + readResult.Message + ")");
 

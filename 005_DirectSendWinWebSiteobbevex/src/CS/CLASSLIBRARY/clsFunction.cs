@@ -977,6 +977,11 @@ namespace DRABETRO.AlriLia.ClassLibrary
         {
         }   //end function
 
+        public void GoBack(string sMsg)
+        {
+            GoBack(sMsg, -1);
+        }    //end funciton
+
         public void GoBack(string sMsg, int nDepth)
         {
             string sResultHtml = "<script language=\"javascript\">\n";

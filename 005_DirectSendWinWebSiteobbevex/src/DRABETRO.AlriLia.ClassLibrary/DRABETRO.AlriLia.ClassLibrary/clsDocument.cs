@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using DRABETRO.CommonLibrary;
-using DRABETRO.Security.Cryptography;
 using System.Net.Security;
 using System.Xml.Serialization;
 using System.Drawing.Imaging;
@@ -23,7 +22,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
             ProcReturnInfo procResult = InitProcReturnInfo();
 
             string strMasterTable = ((sBuyGubn == "0") ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE);
-            string strItemTable = ((sBuyGubn == "0") ? DOC_ITEM_TABLE : BUYDOC_ITEM_TABLE);
+            string strItemTable = ((sBuyGubn == "0") ? DOC_SLAVE_TABLE : BUYDOC_SLAVE_TABLE);
 
             string strDataSource = ((sBuyGubn == "0") ? BUYDOC_MASTER_TABLE : DOC_MASTER_TABLE);
             string strTargetTable = ((sBuyGubn == "0") ? BUYDOC_MASTER_TABLE : DOC_MASTER_TABLE);
@@ -379,7 +378,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 
                 string strMasterTable = ((strGubun == "0") ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE);
-                string strItemTable = ((strGubun == "0") ? DOC_ITEM_TABLE : BUYDOC_ITEM_TABLE);
+                string strItemTable = ((strGubun == "0") ? DOC_SLAVE_TABLE : BUYDOC_SLAVE_TABLE);
 
                 string strDataSource = ((strGubun == "0") ? BUYDOC_MASTER_TABLE : DOC_MASTER_TABLE);
                 string strTargetTable = ((strGubun == "0") ? BUYDOC_MASTER_TABLE : DOC_MASTER_TABLE);

@@ -61,7 +61,14 @@ namespace DRABETRO.AlriLia.ClassLibrary
         /// <param name="dataRow"></param>
         internal AlriLiaUserAdmin(DataRow dataRow)
         {
-
+            Sid = System.Convert.ToInt32(dataRow["sid"]);
+            SinchNo = dataRow["sinch_no"].ToString().Trim();
+            MngName = dataRow["mng_name"].ToString().Trim();
+            MngId = dataRow["mng_id"].ToString().Trim();
+            MngPwd = dataRow["mng_pwd"].ToString().Trim();
+            MngGubn = (AlriLiaUserAdminGubn)int.Parse(dataRow["mng_gubn"].ToString().Trim());
+            MngDept = dataRow["mng_dept"].ToString().Trim();
+            MngEmail = dataRow["mng_email"].ToString().Trim();
         }
 
         /// <summary>

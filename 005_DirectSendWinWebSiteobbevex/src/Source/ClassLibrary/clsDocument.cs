@@ -137,7 +137,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
             for (i = 0; i < ds1.Tables[0].Rows.Count; i++)
             {
-                ds1.Tables[0].Rows[i]["acckey"] = this.MakeDocAccKey(m_SinchNo, sBuyGubn, ds1.Tables[0].Rows[i]["dockey"].ToString().Trim());
+                ds1.Tables[0].Rows[i]["acckey"] = MakeDocAccKey(m_SinchNo, sBuyGubn, ds1.Tables[0].Rows[i]["dockey"].ToString().Trim());
 
                 DataRow drw = ds1.Tables[0].Rows[i];
 

@@ -25,7 +25,7 @@ namespace DRABETRO.AlriLia.ClassLibrary {
         public ProcReturnInfo UpdateLastUser(string sBuyGubn, string sMngId, string sDocKey) {
             ProcReturnInfo procRtn = this.InitProcReturnInfo();
 
-            string lsTable = sBuyGubn == "0" ? this.DOC_MASTER_TABLE : this.BUYDOC_MASTER_TABLE;
+            string lsTable = sBuyGubn == "0" ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE;
 
             string lsQry = " UPDATE " + lsTable + " SET last_id = '" + StringLib.AddQuotation(sMngId.Trim()) + "', last_time = GETDATE() WHERE dockey = '" + StringLib.AddQuotation(sDocKey) + "'";
             int ir = DbUtil.fnExecuteCommand(ref this.sqlConn, lsQry, this.m_DbCommandTimeout);
@@ -304,7 +304,7 @@ namespace DRABETRO.AlriLia.ClassLibrary {
                            + "        CASE mng_selgubn WHEN '2' THEN mng_tel2 ELSE mng_tel END AS mng_tel, "
                            + "        CASE mng_selgubn WHEN '2' THEN mng_htel2 ELSE mng_htel END AS mng_htel, "
                            + "        CASE mng_selgubn WHEN '2' THEN mng_email2 ELSE mng_email END AS mng_email, last_id "
-                           + " FROM " + (sBuyGubn == "0" ? this.DOC_MASTER_TABLE : this.BUYDOC_MASTER_TABLE)
+                           + " FROM " + (sBuyGubn == "0" ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE)
                            + " WHERE dockey = '" + StringLib.AddQuotation(sDocKey) + "' ";
 
                 string[] arrRecvInfo = new string[0];
@@ -399,7 +399,7 @@ namespace DRABETRO.AlriLia.ClassLibrary {
                            + "        CASE mng_selgubn WHEN '2' THEN mng_tel2 ELSE mng_tel END AS mng_tel, "
                            + "        CASE mng_selgubn WHEN '2' THEN mng_htel2 ELSE mng_htel END AS mng_htel, "
                            + "        CASE mng_selgubn WHEN '2' THEN mng_email2 ELSE mng_email END AS mng_email, last_id, reverse_sinch_no "
-                           + " FROM " + (ls_buy == "0" ? this.DOC_MASTER_TABLE : this.BUYDOC_MASTER_TABLE)
+                           + " FROM " + (ls_buy == "0" ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE)
                            + " WHERE dockey = '" + StringLib.AddQuotation(ls_dockey) + "' ";
 
                 string[] arrRecvInfo = new string[0];

@@ -15,7 +15,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
     {
       SetDefaultData(false/*인증하지 않는다*/);
 
-      stamp = new clsStamp(sqlConn, DRABETRO.AlriLia.ClassLibrary.Settings.IsWritingEventLog, DRABETRO.AlriLia.ClassLibrary.Settings.DbCommandTimeout);
+      stamp = new clsStamp(sqlConn, this.Settings.IsWritingEventLog, this.Settings.DbCommandTimeout);
 
       BindStampImage();
     }

@@ -30,7 +30,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
       switch (sMethod)
       {
         case "getconfig_servicedomain":
-          System.Web.HttpContext.Current.Response.Write(DRABETRO.AlriLia.ClassLibrary.Settings.ServiceDomain);
+          System.Web.HttpContext.Current.Response.Write(this.Settings.ServiceDomain);
           return;
         default:
           throw new Exception("method 파라미터가 지정되지 않았거나 알 수 없는 값입니다.");

@@ -17,14 +17,11 @@ namespace DRABETRO.AlriLia.ClassLibrary
 	/// <summary>
     /// 문서의 정보를 가져오거나 처리하는 클래스
 	/// </summary>
-	public class clsDocument  : clsBaseClass
+	public partial class clsDocument  : clsBaseClass
 	{
-        private clsService service = null;
 
         //신속하고 확실한 요청을 위한 Log 쓰기 여부
-        private string m_IsWriteEventLog = null;
         //sqlCommand TimeOut
-        private string m_DbCommandTimeout = null;
 
         #region 문서의 상태(취소일 경우 취소대기)를 승인으로 변경하여 준다.
         public ProcReturnInfo Agreement_AccKey(string sAccKey, string sComment)

@@ -5,7 +5,6 @@ using System.Data;
 
 using DRABETRO.CommonLibrary;
 using DRABETRO.AlriLia.ClassLibrary;
-using DRABETRO.AlriLia.Application.Web.Api.DRABETROUtility;
 
 namespace DRABETRO.AlriLia.Application.Web.Api
 {

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 
 using DRABETRO.CommonLibrary;
 using DRABETRO.AlriLia.ClassLibrary;
-using DRABETRO.AlriLia.Application.Web.Api.DRABETROUtility;
 
 namespace DRABETRO.AlriLia.Application.Web.Api
 {

@@ -6,7 +6,6 @@ using System.Text;
 using System.Data;
 using MySql.Data.MySqlClient;
 using DRABETRO.CommonLibrary;
-using DRABETRO.AlriLia.Application.Web.Api.DRABETROUtility;
 using DRABETRO.AlriLia.ClassLibrary;
 
 namespace DRABETRO.AlriLia.Application.Web.Api

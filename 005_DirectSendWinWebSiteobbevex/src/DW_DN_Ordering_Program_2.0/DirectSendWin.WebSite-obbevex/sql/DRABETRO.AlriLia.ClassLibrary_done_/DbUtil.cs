@@ -47,6 +47,11 @@ namespace DRABETRO.AlriLia.ClassLibrary {
 
         #region Insert/Update/Delete용 함수
 
+        public static int fnExecuteCommand(ref SqlConnection sqlConn, string sCommand)
+        {
+            return fnExecuteCommand(ref sqlConn, sCommand, true, null);
+        }
+
         public static int fnExecuteCommand(ref SqlConnection sqlConn, string sCommand, string dbCommandTimeout)
         {
             return fnExecuteCommand(ref sqlConn, sCommand, true, dbCommandTimeout);

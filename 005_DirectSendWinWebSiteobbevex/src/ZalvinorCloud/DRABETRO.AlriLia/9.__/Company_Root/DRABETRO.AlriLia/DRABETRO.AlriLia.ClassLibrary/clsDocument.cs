@@ -8,12 +8,11 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Security.Cryptography;
 using System.Text;
-using DRABETRO.AlriLia.ClassLibrary.BillService;
 using System.Xml.Xsl;
 
 namespace DRABETRO.AlriLia.ClassLibrary
 {
-	public class clsDocument : clsBaseClass
+	public partial class clsDocument : clsBaseClass
 	{
         
         /// <summary>

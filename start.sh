@@ -1,0 +1,85 @@
+#!/bin/bash
+# AlriLia Web API 실행: 모든 구성요소를 백그라운드로 띄운다. "./start.sh stop" 은 띄운 것을 PID 로 멈춘다.
+cd "$(dirname "$0")"
+ROOT="$(pwd)"
+RUN="$ROOT/run"
+mkdir -p "$RUN/pids" "$RUN/logs" "$RUN/nginx"
+
+stop_all() {
+    for f in "$RUN"/pids/*.pid; do
+        [ -e "$f" ] || continue
+        pid=$(cat "$f")
+        kill "$pid" 2>/dev/null && echo "stopped $(basename "$f" .pid) ($pid)"
+        rm -f "$f"
+    done
+}
+
+if [ "$1" = "stop" ]; then
+    stop_all
+    exit 0
+fi
+stop_all >/dev/null
+
+# 코드에 박힌 외부 호스트 이름을 이 기계로 돌린다 (한 번만).
+grep -q "ntsagent.example" /etc/hosts || echo "127.0.0.1 ntsagent.example sms.example sms.provider.example" >> /etc/hosts
+
+# 프로그램을 띄우고 PID 를 남긴다: launch 이름 명령...
+launch() {
+    local name=$1; shift
+    "$@" > "$RUN/logs/$name.log" 2>&1 &
+    echo $! > "$RUN/pids/$name.pid"
+}
+
+# 포트가 열릴 때까지 기다린다: wait_port 포트 [초]
+wait_port() {
+    for i in $(seq 1 "${2:-30}"); do
+        (echo > /dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0
+        sleep 1
+    done
+    echo "port $1 did not open" >&2
+    return 1
+}
+
+# SQL Server 대리 서버 (stubs/sqlserver)
+launch sqlserver /usr/bin/python3 "$ROOT/stubs/sqlserver/server.py" --port 1433 --data-dir "$RUN/sqlserver"
+wait_port 1433
+
+# ASP.NET 호스트: mono fastcgi + nginx
+mkdir -p "$ROOT/web/Log" "$ROOT/web/TaxTempImg"
+MONO_IOMAP=all launch fastcgi fastcgi-mono-server4 /applications=/Api:"$ROOT/web",/Config:"$ROOT/stubs/config" /socket=tcp:127.0.0.1:9000
+cat > "$RUN/nginx/nginx.conf" <<CONF
+daemon off;
+worker_processes 1;
+pid $RUN/nginx/nginx.pid;
+error_log $RUN/logs/nginx-error.log;
+events { worker_connections 256; }
+http {
+    access_log off;
+    client_body_temp_path $RUN/nginx/body;
+    fastcgi_temp_path $RUN/nginx/fastcgi;
+    proxy_temp_path $RUN/nginx/proxy;
+    uwsgi_temp_path $RUN/nginx/uwsgi;
+    scgi_temp_path $RUN/nginx/scgi;
+    client_max_body_size 20m;
+    server {
+        listen 127.0.0.1:8080;
+        location /Api/TaxTempImg/ { alias $ROOT/web/TaxTempImg/; }
+        location / {
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+            fastcgi_param PATH_INFO "";
+            fastcgi_read_timeout 300;
+            fastcgi_pass 127.0.0.1:9000;
+        }
+    }
+}
+CONF
+launch nginx nginx -c "$RUN/nginx/nginx.conf"
+wait_port 9000 && wait_port 8080
+
+# 첫 요청은 페이지를 컴파일하므로 설정 웹앱이 응답할 때까지 기다린다.
+for i in $(seq 1 60); do
+    curl -s -o /dev/null -w "%{http_code}" http://localhost:8080/Config/_Read.aspx | grep -q 200 && break
+    sleep 2
+done
+echo "http://localhost:8080/Api/"
