@@ -40,13 +40,25 @@ wait_port() {
     return 1
 }
 
-# SQL Server 대리 서버 (stubs/sqlserver)
-launch sqlserver /usr/bin/python3 "$ROOT/stubs/sqlserver/server.py" --port 1433 --data-dir "$RUN/sqlserver"
+# SQL Server 대리 서버 (stubs/sqlserver): 마스터 DB alrilia 가 없으면 web/Sql/master 로 만든다.
+launch sqlserver /usr/bin/python3 "$ROOT/stubs/sqlserver/server.py" --port 1433 --data-dir "$RUN/sqlserver" \
+    --init alrilia="$ROOT/web/Sql/master"
 wait_port 1433
+
+# 국세청 연동 에이전트 대리 서버 (stubs/ntsagent) 와 그 MySQL DB (MariaDB)
+launch mariadb "$ROOT/stubs/ntsagent/mariadb.sh" start "$RUN/mariadb"
+wait_port 3306 60
+launch ntsagent /usr/bin/python3 "$ROOT/stubs/ntsagent/server.py" --port 8090 --data-dir "$RUN/ntsagent"
+wait_port 8090
+
+# 메일(SMTP) 서버와 SMS 제공자 대리 서버 (stubs/sms)
+launch smtp /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$RUN/mail"
+launch sms /usr/bin/python3 "$ROOT/stubs/sms/server.py" --http-port 80 --tcp-port 1057 --data-dir "$RUN/sms"
+wait_port 25 && wait_port 80 && wait_port 1057
 
 # ASP.NET 호스트: mono fastcgi + nginx
 mkdir -p "$ROOT/web/Log" "$ROOT/web/TaxTempImg"
-MONO_IOMAP=all launch fastcgi fastcgi-mono-server4 /applications=/Api:"$ROOT/web",/Config:"$ROOT/stubs/config" /socket=tcp:127.0.0.1:9000
+MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/web/fontconfig/fonts.conf" launch fastcgi fastcgi-mono-server4 /applications=/Api:"$ROOT/web",/Config:"$ROOT/stubs/config" /socket=tcp:127.0.0.1:9000
 cat > "$RUN/nginx/nginx.conf" <<CONF
 daemon off;
 worker_processes 1;
@@ -64,6 +76,7 @@ http {
     server {
         listen 127.0.0.1:8080;
         location /Api/TaxTempImg/ { alias $ROOT/web/TaxTempImg/; }
+        location ^~ /api/ { rewrite ^/api/(.*)\$ /Api/\$1 last; }
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Net;
 using System.Text;
@@ -34,6 +33,50 @@ namespace AlriLia.Tests
             return doc;
         }
 
+        /// <summary>web/Sql/master/05_seed.sql 의 envset.system_code (ALR001) 로 만든 마스터 키.</summary>
+        public const string MasterKey = "E05D44D6456871C8C66756B8A6A346A9";
+
+        private static readonly Random random = new Random();
+
+        /// <summary>
+        /// 운영자의 방식대로 계약을 만든다: 회원 등록(_member.aspx INSERT), 서비스 등록(_service.aspx REGSERVICE),
+        /// 사용자 DB 생성(CREATEUSERDB). 만든 계약의 신청번호와 서비스키를 돌려준다.
+        /// </summary>
+        public static Contract NewContract(string packCode = "1", string endDate = "2099.12.31")
+        {
+            string sinchNo, memId;
+            lock (random)
+            {
+                sinchNo = random.Next(100000, 999999).ToString();
+                memId = "mem" + sinchNo;
+            }
+            string saupNo = "1" + sinchNo + "890";
+
+            Post("_member.aspx", "mode", "INSERT", "mst_key", MasterKey, "mem_id", memId, "mem_pwd", "pw" + sinchNo,
+                "mem_saup_no", saupNo, "mem_bupin_name", "테스트상사" + sinchNo, "mem_owner_name", "김대표").Expect("OK");
+            Post("_service.aspx", "mode", "REGSERVICE", "mst_key", MasterKey, "mem_id", memId, "sinch_no", sinchNo,
+                "mng_id", "admin" + sinchNo, "mng_pwd", "pw", "mng_name", "김관리", "mng_email", "admin" + sinchNo + "@example.com",
+                "mng_htel", "010-1234-5678", "pack_code", packCode, "saup_no", saupNo, "bupin_name", "테스트상사" + sinchNo,
+                "owner_name", "김대표", "pay_state", "2", "curr_state", "1", "start_date", "2020.01.01", "end_date", endDate,
+                "auth_id", "AUTH" + sinchNo, "sms_svc_no", sinchNo).Expect("OK");
+            Post("_service.aspx", "mode", "CREATEUSERDB", "mst_key", MasterKey, "sinch_no", sinchNo).Expect("OK");
+
+            XmlDocument key = Post("_auth.aspx", "mode", "GETSVCKEY", "sinch_no", sinchNo, "mng_id", "admin" + sinchNo, "mng_pwd", "pw");
+            return new Contract { SinchNo = sinchNo, SvcKey = key.Expect("OK").Column("svc_key"), SaupNo = saupNo, MemId = memId };
+        }
+
+        public static XmlDocument Expect(this XmlDocument doc, string ret)
+        {
+            if (doc.Ret() != ret)
+                throw new Exception("expected " + ret + ": " + doc.OuterXml);
+            return doc;
+        }
+
+        public static string Column(this XmlDocument doc, string name)
+        {
+            return doc.SelectSingleNode("/ALRILIA/COLUMN[@NAME='" + name + "']").InnerText;
+        }
+
         public static string Ret(this XmlDocument doc)
         {
             return doc.SelectSingleNode("/ALRILIA/RET").InnerText;
@@ -43,5 +86,13 @@ namespace AlriLia.Tests
         {
             return doc.SelectSingleNode("/ALRILIA/MSG").InnerText;
         }
+    }
+
+    public class Contract
+    {
+        public string SinchNo;
+        public string SvcKey;
+        public string SaupNo;
+        public string MemId;
     }
 }

@@ -509,8 +509,8 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
         private Font SetCustomFont(string inFont)
         {
-            string fontFilePath = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\..\Fonts\batang.ttc";
-            FontFactory.Register(fontFilePath);
+            string fontFilePath = System.Configuration.ConfigurationManager.AppSettings["PdfFontFile"] ?? Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\..\Fonts\batang.ttc";
+            FontFactory.Register(fontFilePath, "바탕체"); // 설정 PdfFontFile (예: 나눔명조) 을 "바탕체" 라는 이름으로 등록; 없으면 Windows 의 batang.ttc
             Font SetFont = FontFactory.GetFont("바탕체", "Identity-H", 10);
 
             return SetFont;

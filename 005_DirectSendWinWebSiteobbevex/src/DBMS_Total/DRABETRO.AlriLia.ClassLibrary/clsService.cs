@@ -953,7 +953,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 							throw new Exception("서비스 신청 도중 오류가 발생하였습니다.(005:신청 결제정보M 등록실패");
 						}
 
-						sSQL = "SELECT ISNULL(SCOPE_IDENTITY(),-1) AS paysid";
+						sSQL = "SELECT ISNULL(@@IDENTITY,-1) AS paysid";
 						string sPaySId = DbUtil.fnGetScalarValue(ref sqlConn, sSQL, false, m_IsWriteEventLog, m_DbCommandTimeout);
 						if (sPaySId == "-1")
 						{
@@ -1010,7 +1010,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     ProcReturnInfo procRtnInfoSms = SMS.AddSmsService(sDirectSmsSystemCode, sSmsSvcNo, sSvcCnt);
                     if (procRtnInfoSms.IsError)
                     {
-                        sSQL = "SELECT TOP 1 sender_mail, sender_name, IFNULL(sysrecv_mail,'') FROM setcustom ";
+                        sSQL = "SELECT TOP 1 sender_mail, sender_name, ISNULL(sysrecv_mail,'') FROM setcustom ";
                         string[] sTmpMsg = new string[3];
                         if (DbUtil.fnGetSingleRow(ref sqlConn, sSQL, ref sTmpMsg, m_DbCommandTimeout).Equals("0") || sTmpMsg[2] != null)
                         {
@@ -1216,7 +1216,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                                 if (procRtnInfoChg.IsError)
                                 {
-                                    sSQL = "SELECT TOP 1 sender_mail, sender_name, IFNULL(sysrecv_mail,'') FROM setcustom ";
+                                    sSQL = "SELECT TOP 1 sender_mail, sender_name, ISNULL(sysrecv_mail,'') FROM setcustom ";
                                     string[] sTmpMsg = new string[3];
                                     if (DbUtil.fnGetSingleRow(ref sqlConn, sSQL, ref sTmpMsg, m_DbCommandTimeout).Equals("0") || sTmpMsg[2] != null)
                                     {
@@ -1642,7 +1642,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                 throw new Exception("서비스 신청 도중 오류가 발생하였습니다.(005:신청 결제정보M 등록실패");
                             }
 
-                            sSQL = "SELECT ISNULL(SCOPE_IDENTITY(),-1) AS paysid";
+                            sSQL = "SELECT ISNULL(@@IDENTITY,-1) AS paysid";
                             string sPaySId = DbUtil.fnGetScalarValue(ref sqlConn, sSQL, false, m_IsWriteEventLog, m_DbCommandTimeout);
                             if (sPaySId == "-1")
                             {
@@ -1703,7 +1703,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     ProcReturnInfo procRtnInfoDb = CreateUserDb(sNewSinchNo);
                     if(procRtnInfoDb.IsError)
                     {
-                        sSQL = "SELECT TOP 1 sender_mail, sender_name, IFNULL(sysrecv_mail,'') FROM setcustom ";
+                        sSQL = "SELECT TOP 1 sender_mail, sender_name, ISNULL(sysrecv_mail,'') FROM setcustom ";
                         string[] sTmpMsg = new string[3];
                         if (DbUtil.fnGetSingleRow(ref sqlConn, sSQL, ref sTmpMsg, m_DbCommandTimeout).Equals("0") || sTmpMsg[2] != null)
                         {

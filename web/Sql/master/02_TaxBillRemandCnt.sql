@@ -1,0 +1,9 @@
+CREATE FUNCTION dbo.TaxBillRemandCnt (@sinch_no varchar(20))
+RETURNS int
+AS
+BEGIN
+ DECLARE @cnt int
+ SET @cnt = (SELECT SUM(ISNULL(sinch_volume, 0) - ISNULL(used_volume, 0)) FROM sinchslv
+  WHERE sinch_no = @sinch_no AND svctype_code = '1' AND ISNULL(pay_state, '2') <> '1')
+ RETURN ISNULL(@cnt, 0)
+END
