@@ -58,7 +58,13 @@ wait_port 25 && wait_port 80 && wait_port 1057
 
 # ASP.NET 호스트: mono fastcgi + nginx
 mkdir -p "$ROOT/web/Log" "$ROOT/web/TaxTempImg"
-MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/web/fontconfig/fonts.conf" launch fastcgi fastcgi-mono-server4 /applications=/Api:"$ROOT/web",/Config:"$ROOT/stubs/config" /socket=tcp:127.0.0.1:9000
+# 호스트 실행 파일의 설정에 legacyUnhandledExceptionPolicy 를 켠다: Mono 는 종료자(~clsService 등)에서 닫는
+# SqlConnection 이 던지는 예외로 프로세스 전체를 멈추지만, .NET 의 IIS 작업자처럼 기록만 하고 계속 돌게 한다.
+mkdir -p "$RUN/host"
+cp /usr/lib/mono/4.5/fastcgi-mono-server4.exe "$RUN/host/"
+sed 's|</configuration>|<runtime><legacyUnhandledExceptionPolicy enabled="1"/></runtime></configuration>|' \
+    /usr/lib/mono/4.5/fastcgi-mono-server4.exe.config > "$RUN/host/fastcgi-mono-server4.exe.config"
+MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/web/fontconfig/fonts.conf" launch fastcgi mono "$RUN/host/fastcgi-mono-server4.exe" /applications=/Api:"$ROOT/web",/Config:"$ROOT/stubs/config" /socket=tcp:127.0.0.1:9000
 cat > "$RUN/nginx/nginx.conf" <<CONF
 daemon off;
 worker_processes 1;
@@ -67,6 +73,7 @@ error_log $RUN/logs/nginx-error.log;
 events { worker_connections 256; }
 http {
     access_log off;
+    include /etc/nginx/mime.types;
     client_body_temp_path $RUN/nginx/body;
     fastcgi_temp_path $RUN/nginx/fastcgi;
     proxy_temp_path $RUN/nginx/proxy;

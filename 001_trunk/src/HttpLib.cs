@@ -148,6 +148,7 @@ namespace DRABETRO.CommonLibrary
             {
                 StreamReader reader = new StreamReader(response.GetResponseStream());
                 rtnResponseString = reader.ReadToEnd();
+                response.Close();
             }
             catch (Exception e)
             {

@@ -618,6 +618,8 @@ class Session:
                     hint = V.wire_type(f.vars[last.s.lower()][0])
                 if not named:
                     it = it + [Tok('id', 'AS'), Tok('id', '', q=True)]
+                elif len(it) >= 3 and isop(it[-2], '.') and last.k == 'id':  # t.col is named col (ORDER BY col)
+                    it = it + [Tok('id', 'AS'), Tok('id', last.s, q=True)]
             new.append(it)
             hints.append(hint)
         if assigns and len(assigns) != len(items):

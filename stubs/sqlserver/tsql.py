@@ -524,6 +524,8 @@ class Translator:
                     P.append([self.tr(x.items), 'v'])
                 elif all(kw(t, *HINTS) or isop(t, ',') for t in x.items) and x.items:
                     pass  # table hint: (NOLOCK)
+                elif kw(x.items[0] if x.items else None, 'SELECT'):
+                    P.append(['(%s)' % self.tr(alias_eq(x.items)), 'v'])
                 else:
                     P.append(['(%s)' % self.tr(x.items), 'v'])
                 i += 1
@@ -591,6 +593,19 @@ class Translator:
                 continue
             i += 1
         return ' '.join(p[0] for p in fold(P))
+
+
+def alias_eq(nodes):
+    """A subquery's SELECT list: 'alias = expr' is 'expr AS alias' (the top level is done by the engine)."""
+    end = next((j for j, t in enumerate(nodes) if j and kw(t, 'FROM', 'INTO', 'WHERE', 'GROUP', 'ORDER', 'HAVING', 'UNION',
+                                                             'EXCEPT', 'INTERSECT', 'OPTION', 'FOR')), len(nodes))
+    out = []
+    for k, it in enumerate(split_commas(nodes[1:end])):
+        if len(it) >= 3 and isinstance(it[0], Tok) and isop(it[1], '=') and (
+                it[0].k == 'str' or (it[0].k == 'id' and (it[0].q or it[0].u not in KEYWORDS))):
+            it = it[2:] + [Tok('id', 'AS'), Tok('id', it[0].s, q=True)]
+        out += ([Tok('op', ',')] if k else []) + it
+    return nodes[:1] + out + nodes[end:]
 
 
 def self_peek(nodes, i):

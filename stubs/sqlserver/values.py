@@ -11,6 +11,7 @@ from tsql import SqlError
 EPOCH = datetime.datetime(1900, 1, 1)
 CANON = re.compile(r'^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}$')
 _DT = re.compile(r'^(\d{4})([-./]?)(\d{1,2})\2(\d{1,2})(?:[ T]+(\d{1,2}):(\d{2})(?::(\d{2})(?:[.:](\d{1,7}))?)?\s*([AaPp][Mm])?)?$')
+_MDY = re.compile(r'^(\d{1,2})([-./])(\d{1,2})\2(\d{4})(?:\s+(\d{1,2}):(\d{2})(?::(\d{2})(?:[.:](\d{1,7}))?)?\s*([AaPp][Mm])?)?$')  # us_english mdy
 _TIME = re.compile(r'^(\d{1,2}):(\d{2})(?::(\d{2})(?:\.(\d{1,7}))?)?$')
 _MONTHS = ['Jan', 'Feb', 'Mar', 'Apr', 'May', 'Jun', 'Jul', 'Aug', 'Sep', 'Oct', 'Nov', 'Dec']
 _MON = re.compile(r'^([A-Za-z]{3})[a-z]*\s+(\d{1,2}),?\s+(\d{4})(?:\s+(\d{1,2}):(\d{2})(?::(\d{2})(?:\.(\d{1,3}))?)?\s*([AaPp][Mm])?)?$')
@@ -77,6 +78,17 @@ def parse_dt(v):
     m = _DT.match(s)
     if m and (m.group(2) or len(s.split()[0]) == 8):
         y, mo, d, hh, mi, ss, frac, ampm = m.group(1, 3, 4, 5, 6, 7, 8, 9)
+        hh = int(hh or 0)
+        if ampm:
+            hh = hh % 12 + (12 if ampm.lower() == 'pm' else 0)
+        try:
+            return datetime.datetime(int(y), int(mo), int(d), hh, int(mi or 0), int(ss or 0),
+                                     int((frac or '0').ljust(6, '0')[:6]))
+        except ValueError:
+            return None
+    m = _MDY.match(s)
+    if m:
+        mo, d, y, hh, mi, ss, frac, ampm = m.group(1, 3, 4, 5, 6, 7, 8, 9)
         hh = int(hh or 0)
         if ampm:
             hh = hh % 12 + (12 if ampm.lower() == 'pm' else 0)

@@ -406,6 +406,11 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             {
                 return "";
             }
+            finally
+            {
+                if (strReader != null) strReader.Close();
+                if (webResponse != null) webResponse.Close();
+            }
         }
 
         /// <summary>

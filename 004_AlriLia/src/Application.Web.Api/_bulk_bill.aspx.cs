@@ -28,7 +28,8 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 Settings.CreateTableScriptFile, Settings.SpScriptFilePath, Settings.DbSelectYn, Settings.DbSelectId,
                 Settings.MailAgentUrl, Settings.DbCommandTimeout);
 
-            BillBulkInsert();
+            try { BillBulkInsert(); }
+            finally { document.DisposeClass(); }
         }
 
         private void BillBulkInsert()

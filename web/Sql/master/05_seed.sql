@@ -49,3 +49,5 @@ INSERT INTO mail_template (mail_class, mail_class_name, recv_name, mail_subject,
 INSERT INTO mail_template (mail_class, mail_class_name, recv_name, mail_subject, mail_content) VALUES ('09', N'이용요금 청구', N'청구서 수신자',
  N'[다이렉트빌] {pack_name} {svcunit_name} 이용요금 청구서 ({startend_date})',
  N'<html><body><p>이용요금을 다음과 같이 청구합니다.</p><table border="1"><tr><td>패키지</td><td>{pack_name}</td></tr><tr><td>서비스유닛</td><td>{svcunit_name}</td></tr><tr><td>이용기간</td><td>{startend_date}</td></tr><tr><td>기본료</td><td>{base_amt}원</td></tr><tr><td>건별 제공건수</td><td>{offer_mrate_volume}건</td></tr><tr><td>건별 요금</td><td>{offer_mrate_volume_amt}원</td></tr><tr><td>사용건수</td><td>{used_volume}건</td></tr><tr><td>청구금액</td><td>{pay_amt}원</td></tr><tr><td>결제일</td><td>{pay_date}</td></tr></table></body></html>');
+-- 읽기 전용 계정 (설정항목 ApiDbSelectOnlyId): _service.aspx ADDSELUSER 등이 고객 DB 에 이 로그인의 사용자를 만든다.
+CREATE LOGIN alrilia_reader WITH PASSWORD = 'Reader#2024';

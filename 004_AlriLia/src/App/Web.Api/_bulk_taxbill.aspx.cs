@@ -27,7 +27,8 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 Settings.LogFilePath, Settings.CreateTableScriptFile, Settings.SpScriptFilePath,
                 Settings.DbSelectYn, Settings.DbSelectId, Settings.MailAgentUrl, Settings.DbCommandTimeout);
             //세금계산서 대량엑셀 업로드
-            this.TaxBillBulkInsert();
+            try { this.TaxBillBulkInsert(); }
+            finally { document.DisposeClass(); }
         }
 
         /// <summary>

@@ -2479,6 +2479,11 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
             ArrayList DataSetList = new ArrayList();
 
+            if (this.m_hParamData.GetString("buy_gubn").Trim() == "")
+            {
+                this.m_hParamData["buy_gubn"] = "0";
+            }
+
             pr = document.GetState(this.m_hParamData.GetString("buy_gubn").Trim(), this.m_hParamData.GetString("dockey").Trim());
             doCheckError(ref pr);
             DataRow stateInfo = pr.ReturnValue as DataRow;

@@ -439,7 +439,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             ProcReturnInfo p = new ProcReturnInfo();
             p = service.ReqAutoPay(m_hParamData);
             doCheckError(ref p);
-            xmlCmd.sendResponse("OK", p.ReturnValue.ToString(), null, String.Empty);
+            xmlCmd.sendResponse("OK", p.ReturnMessage, null, String.Empty);
         }//end ReqAutoPay()
         #endregion
 

@@ -1038,6 +1038,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 sResponse = response.GetResponseStream();
                 rd = new StreamReader(sResponse);
                 sResult = rd.ReadToEnd();
+                rd.Close();
+                response.Close();
 
                 //결과 반환
                 retCode.Result = true;

@@ -2264,6 +2264,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 oSrRead = new StreamReader(oRespStream);
 
                 sRetXmlStr = oSrRead.ReadToEnd();
+                oSrRead.Close();
+                oResponse.Close();
 
                 procRetInfo.Result = true;
                 procRetInfo.ReturnValue = sRetXmlStr;

@@ -116,7 +116,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 						" WHERE M.mng_id = '" + StringLib.AddQuotation(hReqData.GetString("mng_id").Trim()) + "' AND REPLACE(M.saup_no, '-', '') = '" + StringLib.AddQuotation(hReqData.GetString("saup_no").Trim())+ "'";
 					
 					string[] strArr = new string[3];
-					string retCnt = DbUtil.fnGetSingleCol(ref sqlConn, sSQL, ref strArr, m_DbCommandTimeout);
+					string retCnt = DbUtil.fnGetSingleRow(ref sqlConn, sSQL, ref strArr, m_DbCommandTimeout);
 					if (retCnt == "0")
 					{
 						procRtnInfo.IsError = true;

@@ -53,9 +53,9 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             + " ISNULL(s.cnsgn_sinch_no,'') AS sub_cnsgn_sinch_no, ISNULL(s.cnsgn_dockey,0) AS sub_cnsgn_dockey, "
                             + " ISNULL(p.cnsgn_sinch_no,'') AS p_cnsgn_sinch_no, ISNULL(p.cnsgn_dockey,0) AS p_cnsgn_dockey, "
                             + " ISNULL(n.cnsgn_sinch_no,'') AS n_cnsgn_sinch_no, ISNULL(n.cnsgn_dockey,0) AS n_cnsgn_dockey "
-                            + " FROM doclstmst m LEFT OUTER JOIN doclstmst s ON m.dockey = s.pkey "
-                            + " \t\t\t\t    LEFT OUTER JOIN doclstmst p ON m.pkey = p.dockey "
-                            + "                  LEFT OUTER JOIN doclstmst n ON m.ntstax_groupkey = n.ntstax_groupkey AND m.ntstax_pairkey = n.ntstax_pairkey AND n.ntstax_pairkey <> 0 AND n.dockey <> m.dockey "
+                            + " FROM " + strMasterTable + " m LEFT OUTER JOIN " + strMasterTable + " s ON m.dockey = s.pkey "
+                            + " \t\t\t\t    LEFT OUTER JOIN " + strMasterTable + " p ON m.pkey = p.dockey "
+                            + "                  LEFT OUTER JOIN " + strMasterTable + " n ON m.ntstax_groupkey = n.ntstax_groupkey AND m.ntstax_pairkey = n.ntstax_pairkey AND n.ntstax_pairkey <> 0 AND n.dockey <> m.dockey "
                             + " WHERE m.dockey = " + StringLib.AddQuotation(sDocKey);
 
             strSqlQuery = DbUtil.fnGetDataSet(ref sqlConn, strSqlDocInfo, ref dsDocInfo);
@@ -399,9 +399,9 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                 + " ISNULL(s.cnsgn_sinch_no,'') AS sub_cnsgn_sinch_no, ISNULL(s.cnsgn_dockey,0) AS sub_cnsgn_dockey, "
                                 + " ISNULL(p.cnsgn_sinch_no,'') AS p_cnsgn_sinch_no, ISNULL(p.cnsgn_dockey,0) AS p_cnsgn_dockey, "
                                 + " ISNULL(n.cnsgn_sinch_no,'') AS n_cnsgn_sinch_no, ISNULL(n.cnsgn_dockey,0) AS n_cnsgn_dockey "
-                                + " FROM doclstmst m LEFT OUTER JOIN doclstmst s ON m.dockey = s.pkey "
-                                + " \t\t\t\t    LEFT OUTER JOIN doclstmst p ON m.pkey = p.dockey "
-                                + "                  LEFT OUTER JOIN doclstmst n ON m.ntstax_groupkey = n.ntstax_groupkey AND m.ntstax_pairkey = n.ntstax_pairkey AND n.ntstax_pairkey <> 0 AND n.dockey <> m.dockey "
+                                + " FROM " + strMasterTable + " m LEFT OUTER JOIN " + strMasterTable + " s ON m.dockey = s.pkey "
+                                + " \t\t\t\t    LEFT OUTER JOIN " + strMasterTable + " p ON m.pkey = p.dockey "
+                                + "                  LEFT OUTER JOIN " + strMasterTable + " n ON m.ntstax_groupkey = n.ntstax_groupkey AND m.ntstax_pairkey = n.ntstax_pairkey AND n.ntstax_pairkey <> 0 AND n.dockey <> m.dockey "
                                 + " WHERE m.dockey = " + StringLib.AddQuotation(strDocKey);
 
                 strSqlQuery = DbUtil.fnGetDataSet(ref sqlSubCon, strSqlDocInfo, ref dsDocInfo);

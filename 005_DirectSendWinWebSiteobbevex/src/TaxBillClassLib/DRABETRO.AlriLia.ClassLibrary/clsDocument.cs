@@ -118,6 +118,8 @@ namespace DRABETRO.AlriLia.ClassLibrary {
                 StreamReader = rsp.GetResponseStream();
                 StreamReaderObj = new StreamReader(StreamReader);
                 ls_result = StreamReaderObj.ReadToEnd();
+                StreamReaderObj.Close();
+                rsp.Close();
 
 
                 procRtn.Result = true;

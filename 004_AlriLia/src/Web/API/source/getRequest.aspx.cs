@@ -12,6 +12,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
       try
       {
         WriteRequestLog("_GetRequest.aspx");
+        xmlCmd = new XmlCmd();
         doExecuteCommand();
       }
       catch (System.Threading.ThreadAbortException) { }
