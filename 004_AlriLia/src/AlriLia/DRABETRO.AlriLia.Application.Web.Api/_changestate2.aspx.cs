@@ -240,6 +240,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 sm = webRes.GetResponseStream();
                 sr = new StreamReader(sm);
                 Msg = sr.ReadToEnd();
+                webRes.Close();
                 return Msg;
             }
             catch
