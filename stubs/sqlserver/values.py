@@ -77,26 +77,11 @@ def parse_dt(v):
         return EPOCH
     m = _DT.match(s)
     if m and (m.group(2) or len(s.split()[0]) == 8):
-        y, mo, d, hh, mi, ss, frac, ampm = m.group(1, 3, 4, 5, 6, 7, 8, 9)
-        hh = int(hh or 0)
-        if ampm:
-            hh = hh % 12 + (12 if ampm.lower() == 'pm' else 0)
-        try:
-            return datetime.datetime(int(y), int(mo), int(d), hh, int(mi or 0), int(ss or 0),
-                                     int((frac or '0').ljust(6, '0')[:6]))
-        except ValueError:
-            return None
+        return _ymd_dt(*m.group(1, 3, 4, 5, 6, 7, 8, 9))
     m = _MDY.match(s)
     if m:
-        mo, d, y, hh, mi, ss, frac, ampm = m.group(1, 3, 4, 5, 6, 7, 8, 9)
-        hh = int(hh or 0)
-        if ampm:
-            hh = hh % 12 + (12 if ampm.lower() == 'pm' else 0)
-        try:
-            return datetime.datetime(int(y), int(mo), int(d), hh, int(mi or 0), int(ss or 0),
-                                     int((frac or '0').ljust(6, '0')[:6]))
-        except ValueError:
-            return None
+        mo, d, y = m.group(1, 3, 4)
+        return _ymd_dt(y, mo, d, *m.group(5, 6, 7, 8, 9))
     m = _TIME.match(s)
     if m:
         return EPOCH.replace(hour=int(m.group(1)), minute=int(m.group(2)), second=int(m.group(3) or 0),
@@ -109,6 +94,18 @@ def parse_dt(v):
         return datetime.datetime(int(m.group(3)), _MONTHS.index(m.group(1).title()) + 1, int(m.group(2)), hh,
                                  int(m.group(5) or 0), int(m.group(6) or 0), int((m.group(7) or '0').ljust(6, '0')))
     return None
+
+
+def _ymd_dt(y, mo, d, hh, mi, ss, frac, ampm):
+    """datetime from the matched date and time parts, or None when they name no real date."""
+    hh = int(hh or 0)
+    if ampm:
+        hh = hh % 12 + (12 if ampm.lower() == 'pm' else 0)
+    try:
+        return datetime.datetime(int(y), int(mo), int(d), hh, int(mi or 0), int(ss or 0),
+                                 int((frac or '0').ljust(6, '0')[:6]))
+    except ValueError:
+        return None
 
 
 def to_dt(v):

@@ -167,9 +167,6 @@ namespace DRABETRO.AlriLia.ClassLibrary
 		/// <returns>ProcReturnInfo 구조체</returns>
 		public ProcReturnInfo Select( drabetroHashtable hUserData, bool IsGetEtcInfo )
 		{
-			ProcReturnInfo procReturn;
-			procReturn = InitProcReturnInfo();
-
 			string sqlCondition;
 			string sqlOrderBy;	// 정렬 조건
 			string sqlLimit;	// 페이지 조건
@@ -199,24 +196,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 				+ ") A "
 				+ sqlLimit;
 
-			DataSet resultDs = new DataSet();
-			string sqlErrMsg;
-			sqlErrMsg = DbUtil.fnGetDataSet( ref sqlConn, sqlNext, ref resultDs );
-
-			if( sqlErrMsg.Trim() != "1" )
-			{
-				procReturn.IsError = true;
-				procReturn.ReturnMessage = "사용자 목록을 검색하는 도중 오류가 발생하였습니다.";
-				procReturn.SqlQuery = sqlNext;
-				procReturn.SqlMessage = sqlErrMsg;
-
-				return procReturn;
-			}
-
-			procReturn.Result = true;
-			procReturn.ReturnValue = resultDs.Tables[0];
-
-			return procReturn;
+			return GetTable( sqlNext, "사용자 목록을 검색하는 도중 오류가 발생하였습니다." );
 		}
 
 		/// <summary>
