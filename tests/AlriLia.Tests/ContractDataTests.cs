@@ -14,11 +14,6 @@ namespace AlriLia.Tests
     /// </summary>
     public class ContractDataTests
     {
-        private static XmlDocument Call(Contract c, string page, params string[] fields)
-        {
-            return Site.Post(page, new[] { "sinch_no", c.SinchNo, "svc_key", c.SvcKey }.Concat(fields).ToArray());
-        }
-
         private static string Text(Contract c, string page, params string[] fields)
         {
             return Site.PostText(page, new[] { "sinch_no", c.SinchNo, "svc_key", c.SvcKey }.Concat(fields).ToArray());
@@ -93,7 +88,7 @@ namespace AlriLia.Tests
         /// <summary>_document.aspx INSERT 로 저장만 한(미발행) 매출 세금계산서를 발행한다.</summary>
         private static void Issue(Contract c, string date, string registNo, int svc, int tax)
         {
-            Call(c, "_document.aspx", "mode", "INSERT", "buy_gubn", "0", "ref_bizinf", "1", "mng_id", "admin" + c.SinchNo,
+            Site.Call(c, "_document.aspx", "mode", "INSERT", "buy_gubn", "0", "ref_bizinf", "1", "mng_id", "admin" + c.SinchNo,
                 "doc__doc_gubn", "1", "doc__dp_date", date, "doc__surtax_gubn", "1", "doc__ask_gubn", "2", "doc__proc_state", "W",
                 "doc__regist_no", registNo, "doc__firm_name", "매출처" + registNo, "doc__owner_name", "홍대표", "doc__addr", "서울시",
                 "doc__mng_email", "buyer@example.com", "doc__svc_amt", svc.ToString(), "doc__tax_amt", tax.ToString(), "doc__tot_amt", (svc + tax).ToString(),
@@ -103,13 +98,13 @@ namespace AlriLia.Tests
 
         private static string AddCustomer(Contract c, string firm, string registNo)
         {
-            return Call(c, "_customer.aspx", "mode", "INSERT", "firm_name", firm, "regist_no", registNo, "owner_name", "김대표",
+            return Site.Call(c, "_customer.aspx", "mode", "INSERT", "firm_name", firm, "regist_no", registNo, "owner_name", "김대표",
                 "addr", "서울시", "mng_email", "c@example.com").Expect("OK").Msg();
         }
 
         private static string AddItem(Contract c, string item, string detail, string price)
         {
-            return Call(c, "_item.aspx", "mode", "INSERT", "item", item, "detail", detail, "price", price, "rmk", "").Expect("OK").Msg();
+            return Site.Call(c, "_item.aspx", "mode", "INSERT", "item", item, "detail", detail, "price", price, "rmk", "").Expect("OK").Msg();
         }
 
         [Fact]
@@ -119,28 +114,28 @@ namespace AlriLia.Tests
             string a = AddCustomer(c, "가나상사", "1010101010");
             string b = AddCustomer(c, "다라상회", "2020202020");
 
-            XmlDocument list = Call(c, "_customer.aspx", "mode", "MULTILIST", "search__keyword", "상", "search__firm_name", "Y").Expect("OK");
+            XmlDocument list = Site.Call(c, "_customer.aspx", "mode", "MULTILIST", "search__keyword", "상", "search__firm_name", "Y").Expect("OK");
             Assert.Equal(new[] { b, a }, Col(list, "cid"));
             Assert.Equal("2", list.Column("total_count"));
-            XmlDocument layer = Call(c, "_customer.aspx", "mode", "SIMPLELIST", "search__keyword", "202020", "search__regist_no", "Y");
+            XmlDocument layer = Site.Call(c, "_customer.aspx", "mode", "SIMPLELIST", "search__keyword", "202020", "search__regist_no", "Y");
             Assert.Equal(new[] { "다라상회" }, Col(layer, "firm_name"));
             Assert.Equal("1", layer.Column("customer_total_count"));
-            Assert.Equal(new[] { a }, Col(Call(c, "_customer.aspx", "mode", "SINGLELIST", "cid", a), "cid"));
+            Assert.Equal(new[] { a }, Col(Site.Call(c, "_customer.aspx", "mode", "SINGLELIST", "cid", a), "cid"));
 
-            Assert.Equal(new[] { "가나상사" }, Col(Call(c, "_customer.aspx", "mode", "GETNAME", "firm_name", "가나").Expect("OK"), "firm_name"));
-            Call(c, "_customer.aspx", "mode", "GETNAME", "firm_name", "없는이름").Expect("EMPTY");
-            Assert.Equal("2020202020", Call(c, "_customer.aspx", "mode", "SELECT", "cid", b, "prefix", "c_").Expect("OK").Column("c_regist_no"));
+            Assert.Equal(new[] { "가나상사" }, Col(Site.Call(c, "_customer.aspx", "mode", "GETNAME", "firm_name", "가나").Expect("OK"), "firm_name"));
+            Site.Call(c, "_customer.aspx", "mode", "GETNAME", "firm_name", "없는이름").Expect("EMPTY");
+            Assert.Equal("2020202020", Site.Call(c, "_customer.aspx", "mode", "SELECT", "cid", b, "prefix", "c_").Expect("OK").Column("c_regist_no"));
 
-            Assert.Equal(b, Call(c, "_customer.aspx", "mode", "UPDATE", "cid", b, "firm_name", "다라상사", "regist_no", "2020202020", "rmk", "단골").Expect("OK").Msg());
-            Assert.Equal("APIEX", Call(c, "_customer.aspx", "mode", "UPDATE", "cid", "APIEX", "pre_regist_no", "2020202020", "firm_name", "마바상사", "regist_no", "3030303030").Expect("OK").Msg());
-            Call(c, "_customer.aspx", "mode", "UPDATE", "cid", "APIEX", "firm_name", "x", "regist_no", "4040404040").Expect("FAIL");
-            XmlDocument detail = Call(c, "_customer.aspx", "mode", "SELECT", "cid", b).Expect("OK");
+            Assert.Equal(b, Site.Call(c, "_customer.aspx", "mode", "UPDATE", "cid", b, "firm_name", "다라상사", "regist_no", "2020202020", "rmk", "단골").Expect("OK").Msg());
+            Assert.Equal("APIEX", Site.Call(c, "_customer.aspx", "mode", "UPDATE", "cid", "APIEX", "pre_regist_no", "2020202020", "firm_name", "마바상사", "regist_no", "3030303030").Expect("OK").Msg());
+            Site.Call(c, "_customer.aspx", "mode", "UPDATE", "cid", "APIEX", "firm_name", "x", "regist_no", "4040404040").Expect("FAIL");
+            XmlDocument detail = Site.Call(c, "_customer.aspx", "mode", "SELECT", "cid", b).Expect("OK");
             Assert.Equal("마바상사", detail.Column("firm_name"));
             Assert.Equal("3030303030", detail.Column("regist_no"));
 
-            Call(c, "_customer.aspx", "mode", "DELETE", "cid", a).Expect("OK");
-            Assert.Equal("이미 삭제되었거나 없는 거래처 정보입니다.", Call(c, "_customer.aspx", "mode", "SELECT", "cid", a).Expect("FAIL").Msg());
-            Call(c, "_customer.aspx", "mode", "DELETE", "cid", a).Expect("FAIL");
+            Site.Call(c, "_customer.aspx", "mode", "DELETE", "cid", a).Expect("OK");
+            Assert.Equal("이미 삭제되었거나 없는 거래처 정보입니다.", Site.Call(c, "_customer.aspx", "mode", "SELECT", "cid", a).Expect("FAIL").Msg());
+            Site.Call(c, "_customer.aspx", "mode", "DELETE", "cid", a).Expect("FAIL");
         }
 
         [Fact]
@@ -150,23 +145,23 @@ namespace AlriLia.Tests
             string a = AddItem(c, "사과", "1kg", "1000");
             string b = AddItem(c, "사과즙", "1L", "");
 
-            XmlDocument list = Call(c, "_item.aspx", "mode", "MULTILIST", "search__keyword", "사과", "search__item", "Y").Expect("OK");
+            XmlDocument list = Site.Call(c, "_item.aspx", "mode", "MULTILIST", "search__keyword", "사과", "search__item", "Y").Expect("OK");
             Assert.Equal(new[] { b, a }, Col(list, "tid"));
             Assert.Equal(new[] { "", "1000.00" }, Col(list, "price"));
-            XmlDocument layer = Call(c, "_item.aspx", "mode", "SIMPLELIST", "search__keyword", "1L", "search__detail", "Y");
+            XmlDocument layer = Site.Call(c, "_item.aspx", "mode", "SIMPLELIST", "search__keyword", "1L", "search__detail", "Y");
             Assert.Equal(new[] { b }, Col(layer, "tid"));
             Assert.Equal("1", layer.Column("item_total_count"));
-            Assert.Equal(new[] { a }, Col(Call(c, "_item.aspx", "mode", "SINGLELIST", "tid", a), "tid"));
+            Assert.Equal(new[] { a }, Col(Site.Call(c, "_item.aspx", "mode", "SINGLELIST", "tid", a), "tid"));
 
-            Assert.Equal("단가(price)는 필수입니다.", Call(c, "_item.aspx", "mode", "INSERT", "item", "배", "detail", "2kg").Expect("FAIL").Msg());
-            Assert.Equal(a, Call(c, "_item.aspx", "mode", "UPDATE", "tid", a, "item", "사과", "detail", "2kg", "price", "1800", "rmk", "햇").Expect("OK").Msg());
-            XmlDocument detail = Call(c, "_item.aspx", "mode", "SELECT", "tid", a).Expect("OK");
+            Assert.Equal("단가(price)는 필수입니다.", Site.Call(c, "_item.aspx", "mode", "INSERT", "item", "배", "detail", "2kg").Expect("FAIL").Msg());
+            Assert.Equal(a, Site.Call(c, "_item.aspx", "mode", "UPDATE", "tid", a, "item", "사과", "detail", "2kg", "price", "1800", "rmk", "햇").Expect("OK").Msg());
+            XmlDocument detail = Site.Call(c, "_item.aspx", "mode", "SELECT", "tid", a).Expect("OK");
             Assert.Equal("2kg", detail.Column("detail"));
             Assert.Equal("1800.00", detail.Column("price"));
 
-            Call(c, "_item.aspx", "mode", "DELETE", "tid", a + "," + b).Expect("OK");
-            Assert.Equal("0", Call(c, "_item.aspx", "mode", "MULTILIST").Column("total_count"));
-            Assert.Equal("이미 삭제되었거나 없는 품목 정보입니다.", Call(c, "_item.aspx", "mode", "SELECT", "tid", a).Expect("FAIL").Msg());
+            Site.Call(c, "_item.aspx", "mode", "DELETE", "tid", a + "," + b).Expect("OK");
+            Assert.Equal("0", Site.Call(c, "_item.aspx", "mode", "MULTILIST").Column("total_count"));
+            Assert.Equal("이미 삭제되었거나 없는 품목 정보입니다.", Site.Call(c, "_item.aspx", "mode", "SELECT", "tid", a).Expect("FAIL").Msg());
         }
 
         [Fact]
@@ -176,21 +171,21 @@ namespace AlriLia.Tests
             string a = AddCustomer(c, "가", "1111111111");
             string b = AddCustomer(c, "나", "2222222222");
             string d = AddCustomer(c, "다", "3333333333");
-            XmlDocument page2 = Call(c, "_customer.aspx", "mode", "MULTILIST", "page__lines", "2", "page__pg", "2", "orderby__ordname", "firm_name", "orderby__ordtype", "ASC");
+            XmlDocument page2 = Site.Call(c, "_customer.aspx", "mode", "MULTILIST", "page__lines", "2", "page__pg", "2", "orderby__ordname", "firm_name", "orderby__ordtype", "ASC");
             Assert.Equal(new[] { d }, Col(page2, "cid"));
             Assert.Equal("3", page2.Column("total_count"));
-            Assert.Equal(new[] { a }, Col(Call(c, "_customer.aspx", "mode", "MULTILIST", "page__lines", "2", "page__pg", "2"), "cid"));
+            Assert.Equal(new[] { a }, Col(Site.Call(c, "_customer.aspx", "mode", "MULTILIST", "page__lines", "2", "page__pg", "2"), "cid"));
             // 정렬 열 이름에서 영문/숫자/밑줄/점 밖의 문자는 지워지고, 없는 열이면 목록 조회가 실패한다.
-            Assert.Equal(new[] { d, b, a }, Col(Call(c, "_customer.aspx", "mode", "MULTILIST", "orderby__ordname", "firm_name;", "orderby__ordtype", "DESC"), "cid"));
+            Assert.Equal(new[] { d, b, a }, Col(Site.Call(c, "_customer.aspx", "mode", "MULTILIST", "orderby__ordname", "firm_name;", "orderby__ordtype", "DESC"), "cid"));
             Assert.Equal("거래처 목록을 검색하는 도중 오류가 발생하였습니다.",
-                Call(c, "_customer.aspx", "mode", "MULTILIST", "orderby__ordname", "firm_name desc, cid").Expect("FAIL").Msg());
+                Site.Call(c, "_customer.aspx", "mode", "MULTILIST", "orderby__ordname", "firm_name desc, cid").Expect("FAIL").Msg());
 
             string x = AddItem(c, "가", "", "300");
             string y = AddItem(c, "나", "", "100");
             string z = AddItem(c, "다", "", "200");
-            Assert.Equal(new[] { x }, Col(Call(c, "_item.aspx", "mode", "MULTILIST", "page__lines", "2", "page__pg", "2", "orderby__ordname", "price"), "tid"));
+            Assert.Equal(new[] { x }, Col(Site.Call(c, "_item.aspx", "mode", "MULTILIST", "page__lines", "2", "page__pg", "2", "orderby__ordname", "price"), "tid"));
             // 품목은 허용 형식 밖의 정렬 열을 버리고 기본 정렬(tid DESC)로 답한다.
-            Assert.Equal(new[] { z, y, x }, Col(Call(c, "_item.aspx", "mode", "MULTILIST", "orderby__ordname", "price desc, tid"), "tid"));
+            Assert.Equal(new[] { z, y, x }, Col(Site.Call(c, "_item.aspx", "mode", "MULTILIST", "orderby__ordname", "price desc, tid"), "tid"));
         }
 
         [Fact]
@@ -200,18 +195,18 @@ namespace AlriLia.Tests
             string a = AddCustomer(c, "가나상사", "5050505050");
             string b = AddCustomer(c, "다라상사", "6060606060");
             const string dupCustomer = "해당 등록번호와 일치하는 거래처는 이미 등록되어 있습니다.";
-            Assert.Equal(dupCustomer, Call(c, "_customer.aspx", "mode", "INSERT", "firm_name", "또", "regist_no", "5050505050").Expect("FAIL").Msg());
-            Assert.Equal(dupCustomer, Call(c, "_customer.aspx", "mode", "UPDATE", "cid", b, "firm_name", "다라", "regist_no", "5050505050").Expect("FAIL").Msg());
+            Assert.Equal(dupCustomer, Site.Call(c, "_customer.aspx", "mode", "INSERT", "firm_name", "또", "regist_no", "5050505050").Expect("FAIL").Msg());
+            Assert.Equal(dupCustomer, Site.Call(c, "_customer.aspx", "mode", "UPDATE", "cid", b, "firm_name", "다라", "regist_no", "5050505050").Expect("FAIL").Msg());
 
             string x = AddItem(c, "사과", "1kg", "1000");
             string y = AddItem(c, "사과", "2kg", "1900");
             const string dupItem = "해당 품목(품목명 + 규격)과 일치하는 품목이 이미 등록되어 있습니다.";
-            Assert.Equal(dupItem, Call(c, "_item.aspx", "mode", "INSERT", "item", "사과", "detail", "1kg", "price", "5", "rmk", "").Expect("FAIL").Msg());
-            Assert.Equal(dupItem, Call(c, "_item.aspx", "mode", "UPDATE", "tid", y, "item", "사과", "detail", "1kg", "price", "5", "rmk", "").Expect("FAIL").Msg());
+            Assert.Equal(dupItem, Site.Call(c, "_item.aspx", "mode", "INSERT", "item", "사과", "detail", "1kg", "price", "5", "rmk", "").Expect("FAIL").Msg());
+            Assert.Equal(dupItem, Site.Call(c, "_item.aspx", "mode", "UPDATE", "tid", y, "item", "사과", "detail", "1kg", "price", "5", "rmk", "").Expect("FAIL").Msg());
 
-            Assert.Equal("2", Call(c, "_customer.aspx", "mode", "MULTILIST").Column("total_count"));
-            Assert.Equal("6060606060", Call(c, "_customer.aspx", "mode", "SELECT", "cid", b).Column("regist_no"));
-            Assert.Equal("2kg", Call(c, "_item.aspx", "mode", "SELECT", "tid", y).Column("detail"));
+            Assert.Equal("2", Site.Call(c, "_customer.aspx", "mode", "MULTILIST").Column("total_count"));
+            Assert.Equal("6060606060", Site.Call(c, "_customer.aspx", "mode", "SELECT", "cid", b).Column("regist_no"));
+            Assert.Equal("2kg", Site.Call(c, "_item.aspx", "mode", "SELECT", "tid", y).Column("detail"));
         }
 
         [Fact]
@@ -230,22 +225,22 @@ namespace AlriLia.Tests
             Assert.Equal("302 http://example.com/done", Upload(c, "_bulk_customer.aspx", CustomerHeader + "\r\n"
                 + "새상사\t김대표\t8080808080\t도매\t잡화\t12345\t서울시\t박담당\tnew@example.com\t02-111\t010-111\t비고\r\n"
                 + "기존상사(바뀜)\t이대표\t7070707070\t소매\t식품\t54321\t부산시\t최담당\told@example.com\t02-222\t010-222\r\n"));
-            XmlDocument customers = Call(c, "_customer.aspx", "mode", "MULTILIST", "orderby__ordname", "regist_no");
+            XmlDocument customers = Site.Call(c, "_customer.aspx", "mode", "MULTILIST", "orderby__ordname", "regist_no");
             Assert.Equal(new[] { "기존상사(바뀜)", "새상사" }, Col(customers, "firm_name"));
 
             Assert.Equal("302 http://example.com/done", Upload(c, "_bulk_item.aspx", "품목\t규격\t단가\t비고\r\n사과\t1kg\t1,000\t햇\r\n배\t2kg\t2000\r\n"));
-            Assert.Equal(new[] { "2000.00", "1000.00" }, Col(Call(c, "_item.aspx", "mode", "MULTILIST"), "price"));
+            Assert.Equal(new[] { "2000.00", "1000.00" }, Col(Site.Call(c, "_item.aspx", "mode", "MULTILIST"), "price"));
 
             Assert.Equal("302 http://example.com/done", Upload(c, "_bulk_taxbill.aspx",
                 Tsv(DocHeader(true), DocRow(true, "매출처A", "3234567801", "2026.01.05", 10000, 1000), DocRow(true, "매출처B", "3234567802", "2026.01.06", 20000, 2000)),
                 "buy_gubn", "0"));
-            XmlDocument sales = Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.01.01", "date_to", "2026.01.31").Expect("OK");
+            XmlDocument sales = Site.Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.01.01", "date_to", "2026.01.31").Expect("OK");
             Assert.Equal("2", Stat(sales, "SALES", "11", "doc_cnt"));
             Assert.Equal("33000", Stat(sales, "SALES", "11", "tot_amt"));
 
             Assert.Equal("302 http://example.com/done", Upload(c, "_bulk_bill.aspx",
                 Tsv(DocHeader(false), DocRow(false, "매출처C", "3234567803", "2026.01.07", 5000, 0), DocRow(false, "매출처D", "3234567804", "2026.01.08", 7000, 0))));
-            XmlDocument bills = Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "doc_gubn", "2", "date_from", "2026.01.01", "date_to", "2026.01.31").Expect("OK");
+            XmlDocument bills = Site.Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "doc_gubn", "2", "date_from", "2026.01.01", "date_to", "2026.01.31").Expect("OK");
             Assert.Equal("2", Stat(bills, "SALES", "11", "doc_cnt"));
             Assert.Equal("12000", Stat(bills, "SALES", "11", "svc_amt"));
         }
@@ -257,11 +252,11 @@ namespace AlriLia.Tests
             Assert.Contains("alert(\"3번째 행의 성명(대표자) 항목이 입력되지 않았습니다.\");", Upload(c, "_bulk_customer.aspx", CustomerHeader + "\r\n"
                 + "새상사\t김대표\t8080808080\t도매\t잡화\t12345\t서울시\t박담당\tnew@example.com\t02-111\t010-111\t\r\n"
                 + "빈대표상사\t\t9090909090\t도매\t잡화\t12345\t서울시\t박담당\tnew@example.com\t02-111\t010-111\t\r\n"));
-            Assert.Equal("0", Call(c, "_customer.aspx", "mode", "MULTILIST").Column("total_count"));
+            Assert.Equal("0", Site.Call(c, "_customer.aspx", "mode", "MULTILIST").Column("total_count"));
 
             Assert.Contains("alert(\"3번째 행의 열 개수가 올바르지 않습니다.\");\n  history.go(-1);", Upload(c, "_bulk_item.aspx", "품목\t규격\t단가\t비고\r\n사과\t1kg\t1000\t\r\n배\r\n"));
             Assert.Contains("alert(\"서식의 열 순서가 올바르지 않습니다.\");", Upload(c, "_bulk_item.aspx", "규격\t품목\t단가\t비고\r\n"));
-            Assert.Equal("0", Call(c, "_item.aspx", "mode", "MULTILIST").Column("total_count"));
+            Assert.Equal("0", Site.Call(c, "_item.aspx", "mode", "MULTILIST").Column("total_count"));
 
             List<string> bad = DocRow(true, "매출처", "323456780", "2026.02.01", 1000, 100).ToList();
             Assert.Contains("alert(\"2번째 행의 사업자등록번호 항목이 형식에 일치하지 않습니다.\");",
@@ -270,7 +265,7 @@ namespace AlriLia.Tests
             badBill[badBill.Count - 5] = "외상";
             Assert.Contains("alert(\"2번째 행의 영수/청구 입력 형식이 올바르지 않습니다.(영수/청구 중 택1)\");",
                 Upload(c, "_bulk_bill.aspx", Tsv(DocHeader(false), badBill)));
-            XmlDocument sales = Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.01.01", "date_to", "2026.12.31");
+            XmlDocument sales = Site.Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.01.01", "date_to", "2026.12.31");
             Assert.Equal("0", Stat(sales, "SALES", "31", "doc_cnt"));
         }
 
@@ -302,11 +297,11 @@ namespace AlriLia.Tests
             Issue(c, "2026.04.10", "1313131313", 10000, 1000);
             string[] range = { "search__wdate1", "2026.04.01", "search__wdate2", "2026.04.30" };
             foreach (string mode in new[] { "SUMMARYDOCUMENT", "LISTDOCUMENT", "SUMMARYCUSTOMER", "LISTCUSTOMER", "SUMMARYITEM", "LISTITEM", "PENDDOCUMENT" })
-                Assert.NotEmpty(Call(c, "_statistics.aspx", new[] { "mode", mode }.Concat(range).ToArray()).Expect("OK").SelectNodes("//DT"));
-            Assert.Equal("1", Stat(Call(c, "_statistics.aspx", "mode", "MAINSUMMARY", "month", "2026.04").Expect("OK"), "SALES", "11", "doc_cnt"));
-            Assert.Equal("11000", Stat(Call(c, "_statistics.aspx", new[] { "mode", "NTSSUMMARY" }.Concat(range).ToArray()).Expect("OK"), "NTS", "5", "tot_amt"));
-            Assert.Equal("1", Stat(Call(c, "_statistics.aspx", new[] { "mode", "SALESSUMMARY" }.Concat(range).ToArray()).Expect("OK"), "SALES", "16", "doc_cnt"));
-            Assert.Equal("0", Stat(Call(c, "_statistics.aspx", new[] { "mode", "BUYSUMMARY" }.Concat(range).ToArray()).Expect("OK"), "BUY", "16", "doc_cnt"));
+                Assert.NotEmpty(Site.Call(c, "_statistics.aspx", new[] { "mode", mode }.Concat(range).ToArray()).Expect("OK").SelectNodes("//DT"));
+            Assert.Equal("1", Stat(Site.Call(c, "_statistics.aspx", "mode", "MAINSUMMARY", "month", "2026.04").Expect("OK"), "SALES", "11", "doc_cnt"));
+            Assert.Equal("11000", Stat(Site.Call(c, "_statistics.aspx", new[] { "mode", "NTSSUMMARY" }.Concat(range).ToArray()).Expect("OK"), "NTS", "5", "tot_amt"));
+            Assert.Equal("1", Stat(Site.Call(c, "_statistics.aspx", new[] { "mode", "SALESSUMMARY" }.Concat(range).ToArray()).Expect("OK"), "SALES", "16", "doc_cnt"));
+            Assert.Equal("0", Stat(Site.Call(c, "_statistics.aspx", new[] { "mode", "BUYSUMMARY" }.Concat(range).ToArray()).Expect("OK"), "BUY", "16", "doc_cnt"));
         }
 
         [Fact]
@@ -316,7 +311,7 @@ namespace AlriLia.Tests
             Issue(c, "2026.05.03", "2424242424", 12000, 1200);
             Issue(c, "2026.05.20", "2525252525", 30000, 3000);
             Issue(c, "2026.06.01", "2626262626", 50000, 5000);
-            XmlDocument sales = Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.05.01", "date_to", "2026.05.31");
+            XmlDocument sales = Site.Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.05.01", "date_to", "2026.05.31");
             foreach (string state in new[] { "11", "16", "31" })
             {
                 Assert.Equal("2", Stat(sales, "SALES", state, "doc_cnt"));
@@ -325,10 +320,10 @@ namespace AlriLia.Tests
                 Assert.Equal("46200", Stat(sales, "SALES", state, "tot_amt"));
             }
             Assert.Equal("0", Stat(sales, "SALES", "12", "doc_cnt"));
-            XmlDocument nts = Call(c, "_statistics.aspx", "mode", "NTSSUMMARY", "date_from", "2026.05.01", "date_to", "2026.06.30");
+            XmlDocument nts = Site.Call(c, "_statistics.aspx", "mode", "NTSSUMMARY", "date_from", "2026.05.01", "date_to", "2026.06.30");
             Assert.Equal("3", Stat(nts, "NTS", "1", "doc_cnt"));
             Assert.Equal("101200", Stat(nts, "NTS", "5", "tot_amt"));
-            XmlDocument main = Call(c, "_statistics.aspx", "mode", "MAINSUMMARY", "month", "2026.06");
+            XmlDocument main = Site.Call(c, "_statistics.aspx", "mode", "MAINSUMMARY", "month", "2026.06");
             Assert.NotNull(main.SelectSingleNode("//DT[@NAME='DT__taxbill_main_summary_2026.06']"));
             Assert.Equal("55000", Stat(main, "SALES", "11", "tot_amt"));
         }
@@ -337,14 +332,14 @@ namespace AlriLia.Tests
         public void Option_InsertThenCmd()
         {
             Contract c = Site.NewContract();
-            Call(c, "_option.aspx", "mode", "OPTION_INSERT", "cmd", "AUTOSEND", "mng_id", "admin" + c.SinchNo, "msg", "%EC%BC%9C%EC%A7%90", "used", "Y").Expect("OK");
-            XmlDocument on = Call(c, "_option.aspx", "mode", "OPTION_CMD", "cmd", "AUTOSEND").Expect("OK");
+            Site.Call(c, "_option.aspx", "mode", "OPTION_INSERT", "cmd", "AUTOSEND", "mng_id", "admin" + c.SinchNo, "msg", "%EC%BC%9C%EC%A7%90", "used", "Y").Expect("OK");
+            XmlDocument on = Site.Call(c, "_option.aspx", "mode", "OPTION_CMD", "cmd", "AUTOSEND").Expect("OK");
             Assert.Equal("켜짐", on.Column("msg"));
             Assert.Equal("Y", on.Column("used"));
-            Call(c, "_option.aspx", "mode", "OPTION_INSERT", "cmd", "AUTOSEND", "mng_id", "admin" + c.SinchNo, "msg", "off", "used", "N").Expect("OK");
-            XmlDocument off = Call(c, "_option.aspx", "mode", "OPTION_CMD", "cmd", "AUTOSEND").Expect("OK");
+            Site.Call(c, "_option.aspx", "mode", "OPTION_INSERT", "cmd", "AUTOSEND", "mng_id", "admin" + c.SinchNo, "msg", "off", "used", "N").Expect("OK");
+            XmlDocument off = Site.Call(c, "_option.aspx", "mode", "OPTION_CMD", "cmd", "AUTOSEND").Expect("OK");
             Assert.Equal(new[] { "off", "N", "admin" + c.SinchNo }, new[] { off.Column("msg"), off.Column("used"), off.Column("mngid") });
-            Call(c, "_option.aspx", "mode", "OPTION_CMD", "cmd", "NOSUCH").Expect("FAIL");
+            Site.Call(c, "_option.aspx", "mode", "OPTION_CMD", "cmd", "NOSUCH").Expect("FAIL");
         }
     }
 }

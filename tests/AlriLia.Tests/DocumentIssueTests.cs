@@ -38,7 +38,7 @@ namespace AlriLia.Tests
 
         private static XmlDocument Call(Contract c, string mode, params string[] fields)
         {
-            return Site.Post("_document.aspx", new[] { "mode", mode, "sinch_no", c.SinchNo, "svc_key", c.SvcKey }.Concat(fields).ToArray());
+            return Site.Call(c, "_document.aspx", new[] { "mode", mode }.Concat(fields).ToArray());
         }
 
         private static XmlDocument State(Contract c, string dockey, string buyGubn = "0")
@@ -54,10 +54,7 @@ namespace AlriLia.Tests
         /// <summary>SMTP 대리 서버(run/mail/new)에 받는 이가 to 인 메일 수.</summary>
         private static int Mails(string to)
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "run", "mail", "new")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return Directory.GetFiles(Path.Combine(dir, "run", "mail", "new")).Count(p => File.ReadAllText(p).Contains("To: " + to));
+            return Directory.GetFiles(Path.Combine(Site.RunDir, "mail", "new")).Count(p => File.ReadAllText(p).Contains("To: " + to));
         }
 
         [Fact]

@@ -16,22 +16,7 @@ namespace AlriLia.Tests
     {
         private static XmlDocument Doc(Contract c, params string[] fields)
         {
-            return Site.Post("_document.aspx", new[] { "sinch_no", c.SinchNo, "svc_key", c.SvcKey }.Concat(fields).ToArray());
-        }
-
-        /// <summary>같은 이름이 여러 번 오는 필드(item__*)를 그대로 보낸다.</summary>
-        private static XmlDocument PostRepeated(string page, params string[] fields)
-        {
-            StringBuilder body = new StringBuilder();
-            for (int i = 0; i + 1 < fields.Length; i += 2)
-                body.Append((i == 0 ? "" : "&") + fields[i] + "=" + Uri.EscapeDataString(fields[i + 1]));
-            using (WebClient client = new WebClient())
-            {
-                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                XmlDocument doc = new XmlDocument();
-                doc.LoadXml(Encoding.UTF8.GetString(client.UploadData(Site.Url + page, "POST", Encoding.UTF8.GetBytes(body.ToString()))));
-                return doc;
-            }
+            return Site.Call(c, "_document.aspx", fields);
         }
 
         /// <summary>품목 두 줄짜리 문서를 INSERT 로 만들고 dockey 를 돌려준다.</summary>
@@ -53,7 +38,7 @@ namespace AlriLia.Tests
                 int at = list.IndexOf(extra[i]);
                 if (at >= 0) list[at + 1] = extra[i + 1]; else list.AddRange(new[] { extra[i], extra[i + 1] });
             }
-            return PostRepeated("_document.aspx", list.ToArray()).Expect("OK").Column("dockey");
+            return Site.Post("_document.aspx", list.ToArray()).Expect("OK").Column("dockey");
         }
 
         private static string[] Rows(XmlDocument doc, string col)
@@ -262,7 +247,7 @@ namespace AlriLia.Tests
             string k1 = NewDoc(c, "1", "받는상사", "2026.11.10");
             string k2 = NewDoc(c, "4", "둘째상사", "2026.11.10");
 
-            XmlDocument posted = PostRepeated("_document.aspx", "mode", "GETXML", "sinch_no", c.SinchNo, "svc_key", c.SvcKey,
+            XmlDocument posted = Site.Post("_document.aspx", "mode", "GETXML", "sinch_no", c.SinchNo, "svc_key", c.SvcKey,
                 "doc__doc_gubn", "1", "doc__dp_date", "2026.11.10", "doc__firm_name", "미리보기상사", "doc__tot_amt", "1100",
                 "doc__mng_name2", "", "doc__mng_email2", "", "doc__mng_htel2", "", "doc__mng_selgubn", "1",
                 "item__month", "11", "item__day", "10", "item__item", "귤", "item__detail", "", "item__quantity", "1",
@@ -271,7 +256,7 @@ namespace AlriLia.Tests
             Assert.Equal("귤", posted.SelectSingleNode("//product/@item").Value);
 
             Assert.Equal(k1, Doc(c, "mode", "GETXML2", "dockey", k1).SelectSingleNode("//certificate/@dockey").Value);
-            XmlDocument list = PostRepeated("_document.aspx", "mode", "GETXMLLIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "dockey", k1, "dockey", k2);
+            XmlDocument list = Site.Post("_document.aspx", "mode", "GETXMLLIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "dockey", k1, "dockey", k2);
             Assert.Equal(new[] { k1, k2 }, list.SelectNodes("//certificate/@dockey").Cast<XmlNode>().Select(n => n.Value).OrderBy(v => v));
             XmlDocument print = Doc(c, "mode", "PRINT", "dockey", k1).Expect("OK");
             Assert.Equal("사과", print.SelectSingleNode("//product/@item").Value);
@@ -286,7 +271,7 @@ namespace AlriLia.Tests
             string k = NewDoc(c, "4", "받는상사", "2026.11.11");
 
             Doc(c, "mode", "INSERTATTACHFILE", "buy_gubn", "0", "dockey", k, "filename", "a.pdf", "acc_key", "K1").Expect("OK");
-            PostRepeated("_document.aspx", "mode", "INSERTATTACHFILELIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "buy_gubn", "0", "dockey", k,
+            Site.Post("_document.aspx", "mode", "INSERTATTACHFILELIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "buy_gubn", "0", "dockey", k,
                 "attach__filename", "b.pdf", "attach__acc_key", "K2", "attach__filename", "c.pdf", "attach__acc_key", "K3").Expect("OK");
 
             XmlDocument files = Site.Post("_document.aspx", "mode", "SELECTATTACHFILE", "sinch_no", c.SinchNo, "buy_gubn", "0", "dockey", k).Expect("OK");
@@ -295,7 +280,7 @@ namespace AlriLia.Tests
             XmlDocument byKey = Site.Post("_document.aspx", "mode", "SELECTATTACHFILE_ACCKEY", "acckey", AccKey(c, "0", k)).Expect("OK");
             Assert.Equal(new[] { "K2", "K3" }, Rows(byKey, "acc_key"));
 
-            XmlDocument tooMany = PostRepeated("_document.aspx", "mode", "INSERTATTACHFILELIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "buy_gubn", "0", "dockey", k,
+            XmlDocument tooMany = Site.Post("_document.aspx", "mode", "INSERTATTACHFILELIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "buy_gubn", "0", "dockey", k,
                 "attach__filename", "d.pdf", "attach__acc_key", "K4", "attach__filename", "e.pdf", "attach__acc_key", "K5", "attach__filename", "f.pdf", "attach__acc_key", "K6", "attach__filename", "g.pdf", "attach__acc_key", "K7");
             Assert.Equal("첨부파일은 5개 까지만 등록 가능합니다.", tooMany.Expect("FAIL").Msg());
         }

@@ -15,16 +15,7 @@ namespace AlriLia.Tests
     /// </summary>
     public class MailSmsTests
     {
-        /// <summary>start.sh 가 있는 저장소 폴더 아래의 run 폴더 (테스트 어셈블리 위치에서 위로 찾는다).</summary>
-        private static readonly string RunDir = FindRunDir();
-
-        private static string FindRunDir()
-        {
-            DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(MailSmsTests).Assembly.CodeBase).LocalPath));
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "start.sh")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "run");
-        }
+        private static readonly string RunDir = Site.RunDir;
 
         /// <summary>받는 주소로 온 메일의 본문들(base64/quoted-printable 을 풀어서). 몇 초 기다린다.</summary>
         private static string[] MailsTo(string address, int atLeast = 1)

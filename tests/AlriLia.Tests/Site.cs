@@ -1,7 +1,9 @@
 using System;
-using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Web;
 using System.Xml;
 
 namespace AlriLia.Tests
@@ -13,17 +15,35 @@ namespace AlriLia.Tests
     {
         public const string Url = "http://localhost:8080/Api/";
 
+        /// <summary>이름, 값 쌍을 그대로 보낸다 (같은 이름이 여러 번 와도 따로따로).</summary>
         public static string PostText(string page, params string[] fields)
         {
-            NameValueCollection form = new NameValueCollection();
+            StringBuilder body = new StringBuilder();
             for (int i = 0; i + 1 < fields.Length; i += 2)
-                form.Add(fields[i], fields[i + 1]);
+                body.Append((i == 0 ? "" : "&") + fields[i] + "=" + HttpUtility.UrlEncode(fields[i + 1], Encoding.UTF8));
 
             using (WebClient client = new WebClient())
             {
-                client.Encoding = Encoding.UTF8;
-                return Encoding.UTF8.GetString(client.UploadValues(Url + page, "POST", form));
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                return Encoding.UTF8.GetString(client.UploadData(Url + page, "POST", Encoding.UTF8.GetBytes(body.ToString())));
             }
+        }
+
+        /// <summary>계약의 sinch_no, svc_key 를 붙여 보낸다.</summary>
+        public static XmlDocument Call(Contract c, string page, params string[] fields)
+        {
+            return Post(page, new[] { "sinch_no", c.SinchNo, "svc_key", c.SvcKey }.Concat(fields).ToArray());
+        }
+
+        /// <summary>start.sh 가 있는 저장소 폴더 아래의 run 폴더 (테스트 어셈블리 위치에서 위로 찾는다).</summary>
+        public static readonly string RunDir = FindRunDir();
+
+        private static string FindRunDir()
+        {
+            DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(Site).Assembly.CodeBase).LocalPath));
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "start.sh")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "run");
         }
 
         public static XmlDocument Post(string page, params string[] fields)
