@@ -48,7 +48,9 @@ class Conn:
         """True (and the packet consumed) if the client has sent an attention while a request runs."""
         head = self.buf
         if not head:
-            if not select.select([self.sock], [], [], 0)[0]:
+            poller = select.poll()  # select.select can't watch a descriptor of 1024 or more
+            poller.register(self.sock, select.POLLIN)
+            if not poller.poll(0):
                 return False
             head = self.sock.recv(1, socket.MSG_PEEK)
         if head and head[0] == ATTN:
