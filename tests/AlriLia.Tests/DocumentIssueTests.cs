@@ -36,6 +36,13 @@ namespace AlriLia.Tests
             return Site.Post("_document.aspx", f.SelectMany(p => new[] { p.Key, p.Value }).ToArray());
         }
 
+        /// <summary>바로 발송하고(doc__proc_state=S) 거래명세서(details__*)를 함께 만드는 필드.</summary>
+        private static readonly string[] SentWithStatement = { "doc__proc_state", "S",
+            "details__doc__svc_amt", "200", "details__doc__tax_amt", "20", "details__doc__tot_amt", "220",
+            "details__item__month", "ARRAY:05~I~05", "details__item__day", "ARRAY:10~I~10", "details__item__item", "ARRAY:상세1~I~상세2",
+            "details__item__detail", "ARRAY:x~I~y", "details__item__quantity", "ARRAY:1~I~1", "details__item__price", "ARRAY:100~I~100",
+            "details__item__svc_amt", "ARRAY:100~I~100", "details__item__tax_amt", "ARRAY:10~I~10", "details__item__rmk", "ARRAY:~I~" };
+
         private static XmlDocument Call(Contract c, string mode, params string[] fields)
         {
             return Site.Call(c, "_document.aspx", new[] { "mode", mode }.Concat(fields).ToArray());
@@ -49,6 +56,11 @@ namespace AlriLia.Tests
         private static string[] Items(Contract c, string dockey, string col, string buyGubn = "0")
         {
             return Call(c, "ITEMS", "dockey", dockey, "buy_gubn", buyGubn).SelectNodes("/ALRILIA/ITEMS/" + col).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+        }
+
+        private static int Documents(Contract c)
+        {
+            return Call(c, "SIMPLELIST", "buy_gubn", "0").SelectNodes("/ALRILIA/DT/ROW").Count;
         }
 
         /// <summary>SMTP 대리 서버(run/mail/new)에 받는 이가 to 인 메일 수.</summary>
@@ -74,11 +86,7 @@ namespace AlriLia.Tests
             }
 
             // doc__proc_state=S: 거래명세서(details__*)와 함께 바로 발송하고 받는 이에게 메일이 간다.
-            XmlDocument sent = Doc(c, "INSERT", "1", "2208100001", "doc__proc_state", "S",
-                "details__doc__svc_amt", "200", "details__doc__tax_amt", "20", "details__doc__tot_amt", "220",
-                "details__item__month", "ARRAY:05~I~05", "details__item__day", "ARRAY:10~I~10", "details__item__item", "ARRAY:상세1~I~상세2",
-                "details__item__detail", "ARRAY:x~I~y", "details__item__quantity", "ARRAY:1~I~1", "details__item__price", "ARRAY:100~I~100",
-                "details__item__svc_amt", "ARRAY:100~I~100", "details__item__tax_amt", "ARRAY:10~I~10", "details__item__rmk", "ARRAY:~I~").Expect("OK");
+            XmlDocument sent = Doc(c, "INSERT", "1", "2208100001", SentWithStatement).Expect("OK");
             Assert.Equal("S", State(c, sent.Column("dockey")).Column("proc_state"));
             XmlDocument sub = State(c, sent.Column("subkey")).Expect("OK");
             Assert.Equal(new[] { "4", "S" }, new[] { sub.Column("doc_gubn"), sub.Column("proc_state") });
@@ -99,6 +107,21 @@ namespace AlriLia.Tests
             Assert.Equal(new[] { "10000", "20000" }, Items(c, nts.Column("dockey"), "svc_amt"));
             Assert.Equal(orgIssueId, State(c, nts.Column("minusdockey")).Column("org_issue_id"));
             Assert.Equal(orgIssueId, State(c, nts.Column("dockey")).Column("org_issue_id"));
+
+            // 사유 2(공급가액 변동)는 차액 문서 한 장만 만든다: 당초분의 음수 사본은 없다.
+            int before = Documents(c);
+            XmlDocument diff = Doc(c, "INSERT_NTS", "1", "2208100001", "ref_dockey", org, "doc__modcause_gubn", "2",
+                "doc__svc_amt", "5000", "doc__tax_amt", "500", "doc__tot_amt", "5500", "item__month", "ARRAY:05", "item__day", "ARRAY:10",
+                "item__item", "ARRAY:추가", "item__detail", "ARRAY:x", "item__quantity", "ARRAY:1", "item__price", "ARRAY:5000",
+                "item__svc_amt", "ARRAY:5000", "item__tax_amt", "ARRAY:500", "item__rmk", "ARRAY:").Expect("OK");
+            Assert.Equal("", diff.Column("minusdockey"));
+            Assert.Equal(before + 1, Documents(c));
+            Assert.Equal(new[] { "5000" }, Items(c, diff.Column("dockey"), "svc_amt"));
+
+            // 거래명세서가 딸린 세금계산서의 사유 1 을 buy_gubn 없이 부르면 음수분에 명세서 사본이 붙는다.
+            string withStatement = Doc(c, "INSERT", "1", "2208100001", SentWithStatement).Expect("OK").Column("dockey");
+            XmlDocument minus = State(c, Doc(c, "INSERT_NTS", "1", "2208100001", "ref_dockey", withStatement, "doc__modcause_gubn", "1").Expect("OK").Column("minusdockey"));
+            Assert.Equal("4", minus.Column("sub_doc_gubn"));
 
             Assert.Equal("이미 삭제되었거나 없는 문서입니다.", Doc(c, "INSERT_NTS", "1", "2208100001", "ref_dockey", "99999", "doc__modcause_gubn", "1").Expect("FAIL").Msg());
         }

@@ -322,6 +322,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             break;
                     }
 
+                    StringBuilder riSqlQuery = new StringBuilder();
+                    int iReturnQuery;
                     if (sModCauseGubn == "4" || sModCauseGubn == "5" || sModCauseGubn == "1" || sModCauseGubn == "6")
                     {
                         if (drModRef["doc_gubn"].ToString().Trim() == "1" || drModRef["doc_gubn"].ToString().Trim() == "2")
@@ -330,7 +332,6 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             if (prResultInfo.IsError) throw new Exception(prResultInfo.ReturnMessage);
                             sIssueId = prResultInfo.ReturnValue.ToString();
                         }
-                    }
 
 
                     #endregion
@@ -341,7 +342,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                     #region docmst 입력
 
-                    StringBuilder riSqlQuery = new StringBuilder();
+                    riSqlQuery = new StringBuilder();
                     riSqlQuery.Append("INSERT INTO doclstmst ( ");
                     riSqlQuery.Append(" wtime, doc_gubn, ask_gubn, surtax_gubn, doc_state, "+
                                         " proc_state, read_state, dp_date, kwon, ho, bill_no, "+
@@ -409,7 +410,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                     "  '2' , '" + CommonLibrary.StringLib.AddQuotation(hMasterData.GetString("org_issue_id").Trim()) + "'" +
                                             " ");
 
-                    int iReturnQuery = DbUtil.fnTranExecuteCommand(ref sqlConn, ref strMyTrans, riSqlQuery.ToString(), m_IsWriteEventLog, m_DbCommandTimeout);
+                    iReturnQuery = DbUtil.fnTranExecuteCommand(ref sqlConn, ref strMyTrans, riSqlQuery.ToString(), m_IsWriteEventLog, m_DbCommandTimeout);
                     if (iReturnQuery <= 0)
                     {
                         riReturnInfo.IsError = true;
@@ -1173,6 +1174,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     #endregion
 
                     #endregion
+                    }
 
                     #region 수정세액감면 처리
 

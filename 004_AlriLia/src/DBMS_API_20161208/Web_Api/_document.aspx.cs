@@ -1026,6 +1026,11 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             ProcReturnInfo pr = new ProcReturnInfo();
             ArrayList DataSetList = new ArrayList();
 
+            if (this.m_hParamData.GetString("buy_gubn").Trim() == "")
+            {
+                this.m_hParamData["buy_gubn"] = "0";
+            }
+
             // 공급자 정보는 조회한 원본 전자문서의 정보를 사용한다.
             pr = document.GetState("0", this.m_hParamData["ref_dockey"].ToString());
             doCheckError(ref pr);
