@@ -3,17 +3,20 @@
 # (../shared/notes/hosts.md 2.2-2.5, 6). It is NOT the real agent: it holds no certificates, signs nothing and
 # talks to no tax office. It does the agent's part from what it is sent, with no canned answers: issue IDs,
 # certificate checks against certificates.txt, keeping each posted invoice XML, the RECVRECEIPT/RECVRESULT
-# callbacks to the returnUrl it was given, and the submit/taxinvoice rows in the MariaDB database `ntsagent`.
+# callbacks to the returnUrl it was given, and the submit/taxinvoice rows in the MariaDB database `ntsagent`;
+# as the mail agent it resends a filed invoice by mail through the SMTP server on 127.0.0.1:25.
 #   /usr/bin/python3 stubs/ntsagent/server.py --port 8090 --data-dir run/ntsagent
-import argparse, base64, datetime, json, os, re, secrets, sys, threading, time
+import argparse, base64, datetime, json, os, re, secrets, smtplib, sys, threading, time
 import urllib.parse, urllib.request
 import xml.etree.ElementTree as ET
+from email.message import EmailMessage
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from xml.sax.saxutils import escape
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 # The password literal of the connection string hard-coded in _document.aspx.cs getMysqlConnect().
 MYSQL_USER, MYSQL_PASSWORD = 'root', '<password>'
+SMTP_SERVER = ('127.0.0.1', 25)    # the mail agent's SMTP server (aiosmtpd, started by start.sh)
 XML_DECL = '<?xml version="1.0" encoding="utf-8"?>'
 A = None                 # parsed arguments
 LOCK = threading.RLock()
@@ -257,6 +260,17 @@ def resend_mail(f):
         return '<TaxInvoiceResult><Error>unknown issue id: %s</Error></TaxInvoiceResult>' % escape(i)
     if not email:
         return '<TaxInvoiceResult><Error>email is required</Error></TaxInvoiceResult>'
+    msg = EmailMessage()
+    msg['From'], msg['To'], msg['Subject'] = 'ntsagent@ntsagent.example', email, '전자세금계산서 ' + i
+    msg.set_content('국세청에 신고된 전자세금계산서(승인번호 %s)를 첨부하여 다시 보내드립니다.' % i)
+    with open(xml_path(i), 'rb') as fh:
+        msg.add_attachment(fh.read(), maintype='application', subtype='xml', filename=i + '.xml')
+    with smtplib.SMTP(*SMTP_SERVER, timeout=10) as smtp:
+        smtp.send_message(msg)
+    with LOCK:
+        if email not in STATE['emails']:
+            STATE['emails'].append(email)
+            save_state()
     log('mail resend', i, 'to', email)
     return '<TaxInvoiceResult><RET>OK</RET></TaxInvoiceResult>'
 

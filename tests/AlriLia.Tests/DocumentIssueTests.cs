@@ -64,7 +64,7 @@ namespace AlriLia.Tests
         }
 
         /// <summary>SMTP 대리 서버(run/mail/new)에 받는 이가 to 인 메일 수.</summary>
-        private static int Mails(string to)
+        internal static int Mails(string to)
         {
             return Directory.GetFiles(Path.Combine(Site.RunDir, "mail", "new")).Count(p => File.ReadAllText(p).Contains("To: " + to));
         }
@@ -151,8 +151,10 @@ namespace AlriLia.Tests
             string dockey = Doc(c, "INSERT", "3", "2208100001").Expect("OK").Column("dockey");
             string to = "new" + c.SinchNo + "@example.com";
 
-            Call(c, "SEND", "dockey", dockey, "recv__mng_name", "새담당", "recv__mng_email", to, "modify_mnginfo", "1").Expect("OK");
+            Call(c, "SEND", "dockey", dockey, "recv__mng_name", "새담당", "recv__mng_email", to, "modify_mnginfo", "1",
+                "doc__taxasp_email", "asp" + c.SinchNo + "@example.com").Expect("OK");
             Assert.Equal("S", State(c, dockey).Column("proc_state"));
+            Assert.Equal("asp" + c.SinchNo + "@example.com", Call(c, "SELECT", "dockey", dockey).Column("taxasp_email"));
             Assert.Equal(1, Mails(to));
 
             Assert.Equal("이미 삭제되었거나 없는 문서입니다.", Call(c, "SEND_C", "dockey", "99999").Expect("FAIL").Msg());

@@ -17,14 +17,14 @@ namespace AlriLia.Tests
     {
         private static readonly string RunDir = Site.RunDir;
 
-        /// <summary>받는 주소로 온 메일의 본문들(base64/quoted-printable 을 풀어서). 몇 초 기다린다.</summary>
-        private static string[] MailsTo(string address, int atLeast = 1)
+        /// <summary>받는 주소(header 가 To 나 Cc)로 온 메일의 본문들(base64/quoted-printable 을 풀어서). 몇 초 기다린다.</summary>
+        private static string[] MailsTo(string address, int atLeast = 1, string header = "To")
         {
             string[] found = new string[0];
             for (int i = 0; i < 20 && found.Length < atLeast; i++, Thread.Sleep(300))
                 found = Directory.GetFiles(Path.Combine(RunDir, "mail", "new"))
                     .Select(f => File.ReadAllText(f, Encoding.UTF8))
-                    .Where(m => Regex.IsMatch(m, "^To: .*" + Regex.Escape(address), RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                    .Where(m => Regex.IsMatch(m, "^" + header + ": .*" + Regex.Escape(address), RegexOptions.Multiline | RegexOptions.IgnoreCase))
                     .Select(Body).ToArray();
             return found;
         }
@@ -75,6 +75,8 @@ namespace AlriLia.Tests
         public void FindLogin_MailsManagerId_WrongNumberRefused()
         {
             Contract c = Site.NewContract();
+            Assert.Equal("admin" + c.SinchNo, Site.Post("_service.aspx", "mode", "FINDLOGIN", "mst_key", Site.MasterKey, "type", "1",
+                "firm_name", "테스트상사" + c.SinchNo, "saup_no", c.SaupNo).Expect("OK").Msg());
             Site.Post("_service.aspx", "mode", "FINDLOGIN", "mst_key", Site.MasterKey, "type", "2", "mng_id", "admin" + c.SinchNo,
                 "saup_no", c.SaupNo).Expect("OK");
             Assert.Contains("admin" + c.SinchNo, MailsTo("admin" + c.SinchNo + "@example.com").Single());
@@ -96,6 +98,12 @@ namespace AlriLia.Tests
             string mail = MailsTo(to).Single();
             Assert.Contains(c.MemId, mail);
             Assert.Contains("테스트상사" + c.SinchNo, mail);
+
+            // send_type=2: 담당자에게 보내고 user_emails 를 참조(Cc)로 넣는다.
+            string cc = "cc" + c.SinchNo + "@example.com";
+            Site.Post("_mailsend.aspx", "mode", "SENDMAILMANAGERAUTHINFO", "mst_key", Site.MasterKey, "sinch_no", c.SinchNo, "send_type", "2",
+                "user_emails", cc).Expect("OK");
+            Assert.Contains("admin" + c.SinchNo, MailsTo(cc, header: "Cc").Single());
 
             Assert.Equal("메일발송 형식(send_type) 지정은 필수 입니다.",
                 Site.Post("_mailsend.aspx", "mode", "SENDMAILJOINMEMBER", "mst_key", Site.MasterKey, "mem_no", memNo).Expect("FAIL").Msg());

@@ -130,8 +130,17 @@ namespace AlriLia.Tests
         {
             Contract c = Site.NewContract();
             Assert.Equal("EmailList", Site.Post("_taxinvoice.aspx", "mode", "GETASPEMAILLIST", "sinch_no", c.SinchNo).DocumentElement.Name);
-            Assert.Equal("FAIL", Site.Post("_taxinvoice.aspx", "mode", "RESENDNTSMAIL", "sinch_no", c.SinchNo, "svc_key", c.SvcKey,
-                "issue_id", "20000101unknown", "ntstax_email", "asp@example.com").Ret());
+            Assert.Contains("20000101unknown", Site.Post("_taxinvoice.aspx", "mode", "RESENDNTSMAIL", "sinch_no", c.SinchNo, "svc_key", c.SvcKey,
+                "issue_id", "20000101unknown", "ntstax_email", "asp@example.com").Expect("FAIL").Msg());
+
+            // 신고된 세금계산서는 메일 에이전트가 준 주소로 다시 보낸다.
+            string dockey = InsertTaxInvoice(c, CertSaupNo, "buyer" + c.SinchNo + "@example.com");
+            Site.Post("_taxinvoice.aspx", "mode", "REQNTS", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "dockeys", dockey).Expect("OK");
+            string to = "asp" + c.SinchNo + "@example.com";
+            XmlDocument resent = Site.Post("_taxinvoice.aspx", "mode", "RESENDNTSMAIL", "sinch_no", c.SinchNo, "svc_key", c.SvcKey,
+                "issue_id", WaitForResult(c, dockey).Column("issue_id"), "ntstax_email", to);
+            Assert.Equal("OK", resent.SelectSingleNode("/TaxInvoiceResult/RET").InnerText);
+            Assert.Equal(1, DocumentIssueTests.Mails(to));
 
             XmlDocument pending = Site.Post("_system.aspx", "mode", "GETRESPONSEPENDINGNTSDOCINFO", "mst_key", Site.MasterKey).Expect("OK");
             Assert.NotNull(pending.SelectSingleNode("/ALRILIA/ResponsePendingNtsDocInfo/TaxBillServiceList"));

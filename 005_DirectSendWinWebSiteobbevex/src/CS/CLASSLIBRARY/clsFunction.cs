@@ -568,6 +568,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                 //발행로그를 기록한다.
                 this.ProcLogUnit(BMailParam, isCompleteSendMail, isCompleteSendSms);
+                procReturnInfo.Result = true;
             }
             catch (Exception ex)
             {

@@ -2182,16 +2182,17 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 XmlNode oErrorNode = oXDoc.SelectSingleNode("/TaxInvoiceResult/Error");
                 if (null == oErrorNode)
                 {
-                    procRetInfo.ReturnValue = "";
+                    procRetInfo.ReturnMessage = "";
                 }
                 else
                 {
-                    procRetInfo.ReturnValue = oErrorNode.InnerText.Trim();
+                    procRetInfo.ReturnMessage = oErrorNode.InnerText.Trim();
                 }
             }
             else
             {
                 procRetInfo.Result = true;
+                procRetInfo.ReturnValue = procRetInfo1.ReturnValue;
             }
 
             return procRetInfo;

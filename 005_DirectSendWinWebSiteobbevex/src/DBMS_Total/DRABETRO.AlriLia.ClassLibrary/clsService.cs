@@ -106,7 +106,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 					else
 					{
 						procRtnInfo.IsError = false;
-						procRtnInfo.ReturnValue = retData.Trim();
+						procRtnInfo.ReturnMessage = retData.Trim();
 					}
 				} 
 				else if (hReqData.GetString("type").Equals("2"))

@@ -88,6 +88,17 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 addrMessage.IsBodyHtml = IsMailBodyHtml;
                 Attachment attFile1, attFile2;
 
+                //Cc 할당
+                if (sCc.Trim() != "")
+                {
+                    string[] arrCc = sCc.Trim().Replace(";", ",").Split(',');
+
+                    foreach (string value in arrCc)
+                    {
+                        addrMessage.CC.Add(value);
+                    }
+                }
+
                 //Bcc 할당
                 if (sBcc.Trim() != "")
                 {
