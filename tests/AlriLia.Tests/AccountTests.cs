@@ -72,6 +72,11 @@ namespace AlriLia.Tests
             Site.Post("_auth.aspx", "mode", "UPDATEAUTHINFO", "sinch_no", c.SinchNo, "mng_id", mngId, "mng_pwd", "newpw", "mng_name", "박관리", "mng_gubn", "0").Expect("OK");
             Assert.Equal("박관리", Site.Post("_auth.aspx", "mode", "GETSVCKEY", "sinch_no", c.SinchNo, "mng_id", mngId, "mng_pwd", "newpw").Expect("OK").Column("mng_name"));
             Site.Post("_auth.aspx", "mode", "GETSVCKEY", "sinch_no", c.SinchNo, "mng_id", mngId, "mng_pwd", "pw").Expect("FAIL");
+            // _userAdmin.aspx 로 더한 담당자는 sinchmst 에 행이 없어도 수정된다.
+            Site.Post("_userAdmin.aspx", "mode", "INSERT", "sinch_no", c.SinchNo, "user_mng_id", "kang", "user_mng_name", "강사원",
+                "user_mng_pwd", "pw", "user_mng_gubn", "2").Expect("OK");
+            Site.Post("_auth.aspx", "mode", "UPDATEAUTHINFO", "sinch_no", c.SinchNo, "mng_id", "kang", "mng_pwd", "newpw", "mng_name", "강대리", "mng_gubn", "2").Expect("OK");
+            Assert.Equal("강대리", Site.Post("_auth.aspx", "mode", "GETSVCKEY", "sinch_no", c.SinchNo, "mng_id", "kang", "mng_pwd", "newpw").Expect("OK").Column("mng_name"));
             Site.Post("_auth.aspx", "mode", "UPDATEAUTHINFO", "sinch_no", c.SinchNo, "mng_id", "nobody", "mng_pwd", "x", "mng_name", "x", "mng_gubn", "0").Expect("FAIL");
         }
 

@@ -37,7 +37,7 @@ namespace AlriLia.Tests
         }
 
         /// <summary>바로 발송하고(doc__proc_state=S) 거래명세서(details__*)를 함께 만드는 필드.</summary>
-        private static readonly string[] SentWithStatement = { "doc__proc_state", "S",
+        internal static readonly string[] SentWithStatement = { "doc__proc_state", "S",
             "details__doc__svc_amt", "200", "details__doc__tax_amt", "20", "details__doc__tot_amt", "220",
             "details__item__month", "ARRAY:05~I~05", "details__item__day", "ARRAY:10~I~10", "details__item__item", "ARRAY:상세1~I~상세2",
             "details__item__detail", "ARRAY:x~I~y", "details__item__quantity", "ARRAY:1~I~1", "details__item__price", "ARRAY:100~I~100",

@@ -258,6 +258,10 @@ namespace AlriLia.Tests
             Assert.Equal(k1, Doc(c, "mode", "GETXML2", "dockey", k1).SelectSingleNode("//certificate/@dockey").Value);
             XmlDocument list = Site.Post("_document.aspx", "mode", "GETXMLLIST", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "dockey", k1, "dockey", k2);
             Assert.Equal(new[] { k1, k2 }, list.SelectNodes("//certificate/@dockey").Cast<XmlNode>().Select(n => n.Value).OrderBy(v => v));
+            // 거래명세서가 딸린 세금계산서는 get_subdoc_yn=1 이면 명세서와 함께 나온다.
+            string k3 = NewDoc(c, "1", "받는상사", "2026.11.10", new[] { "doc__cash_amt", "" }.Concat(DocumentIssueTests.SentWithStatement).ToArray());
+            XmlDocument withSub = Doc(c, "mode", "GETXMLLIST_C", "dockey", k3, "get_subdoc_yn", "1");
+            Assert.Equal(new[] { "세금계산서", "거래명세서" }, withSub.SelectNodes("//certificate/@sDocGubn").Cast<XmlNode>().Select(n => n.Value));
             XmlDocument print = Doc(c, "mode", "PRINT", "dockey", k1).Expect("OK");
             Assert.Equal("사과", print.SelectSingleNode("//product/@item").Value);
 

@@ -363,12 +363,12 @@ namespace DRABETRO.AlriLia.ClassLibrary {
             // 부수문서 있을 경우
             if(IsGetSubDoc) {
                 sQuery = "SELECT "
-                    + " dockey, gkey, pkey, doc_gubn, doc_state, proc_state, ask_gubn, dp_date, surtax_gubn, "
+                    + " dockey, gkey, pkey, doc_gubn, doc_state, proc_state, read_state, ask_gubn, dp_date, surtax_gubn, "
                     + " tot_amt, svc_amt, tax_amt, cash_amt, check_amt, bill_amt, credit_amt, payable_amt, paid_amt, unpaid_amt, "
                     + " kwon, ho, bill_no, CONVERT(VARCHAR(10), wtime, 102) + ' ' + CONVERT(VARCHAR(5), wtime, 108) as wtime, "
                     + " provider_regist_no, provider_firm_name, provider_owner_name, provider_addr, provider_upte, provider_jongmok, stamp_id, "
                     + " mng_name, mng_email, mng_htel, regist_no, firm_name, owner_name, addr, upte, jongmok, remark, "
-                    + " detail, mng_memo, memo, provider_jong_mng_no, jong_mng_no, mng_name2, mng_email2, mng_htel2, mng_selgubn, modcause_gubn, m.issue_id, " 
+                    + " detail, mng_memo, memo, '" + (sBuyGubn ?? "").Replace("'", "''") + "' AS buy_gubn, provider_jong_mng_no, jong_mng_no, mng_name2, mng_email2, mng_htel2, mng_selgubn, modcause_gubn, m.issue_id, " 
 					// 세금계산서 승인번호 추가 조회
 					+ " (SELECT TOP 1 issue_id FROM " + sTaxInvTableName + " WHERE dockey = m.dockey ORDER BY issue_id DESC) AS NTS_issue_id "
 					+ " FROM " + sDocTableName + " m "

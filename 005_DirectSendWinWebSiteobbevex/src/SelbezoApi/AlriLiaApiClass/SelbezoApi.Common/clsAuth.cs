@@ -875,7 +875,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 ReturnInfo.ReturnMessage = "사용자 정보 수정 도중 오류가 발생하였습니다.";
                 ReturnInfo.SqlQuery = strQuery;
             }
-            else
+            else if (ds.Tables[0].Rows.Count > 0)  // 추가 담당자는 sinchmst 에 행이 없으므로 수정하지 않음
             {
                 strQuery = "UPDATE sinchmst SET ";
                 strQuery += " mng_name = '" + StringLib.AddQuotation(hUpdateData.GetString("mng_name")) + "',";
