@@ -182,10 +182,13 @@ namespace AlriLia.Tests
         }
 
         [Fact]
-        public void J40_BillConfirmationPages_AnswerEmptyOutsideThePromotionDomains()
+        public void J40_BillConfirmationPages_AnswerTheirBody_BannerWithoutPromotionOutsideItsDomains()
         {
-            Assert.Equal("", Site.PostText("confirmbill.aspx"));
-            Assert.Equal("", Site.PostText("confirmbillr.aspx"));
+            string page = Site.PostText("confirmbill.aspx");
+            Assert.Contains("전자(세금)계산서를 확인하였습니다.", page);
+            Assert.Matches("<img [^>]*id=\"pop_banner\"", page);
+            Assert.DoesNotContain("onclick", page);
+            Assert.Contains("전자(세금)계산서를 확인하였습니다.", Site.PostText("confirmbillr.aspx"));
         }
 
         [Fact]

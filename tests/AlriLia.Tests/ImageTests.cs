@@ -30,9 +30,11 @@ namespace AlriLia.Tests
                 "item__price[]", "10000", "item__svc_amt[]", "10000", "item__tax_amt[]", "1000", "item__rmk[]", "" };
         }
 
-        private static string IssueTaxBill(Contract c)
+        private static string IssueTaxBill(Contract c, string stampId = "0")
         {
-            string dockey = Site.Post("_document.aspx", TaxBill(c, "INSERT")).Expect("OK").Column("dockey");
+            string[] fields = TaxBill(c, "INSERT");
+            fields[Array.IndexOf(fields, "doc__stamp_id") + 1] = stampId;
+            string dockey = Site.Post("_document.aspx", fields).Expect("OK").Column("dockey");
             return DRABETRO.AlriLia.ClassLibrary.clsDocument.MakeDocAccKey(c.SinchNo, "0", dockey);
         }
 
@@ -50,17 +52,39 @@ namespace AlriLia.Tests
             return false;
         }
 
+        private static bool HasRed(Bitmap bmp)
+        {
+            for (int y = 0; y < bmp.Height; y++)
+                for (int x = 0; x < bmp.Width; x++)
+                {
+                    Color p = bmp.GetPixel(x, y);
+                    if (p.R > 200 && p.G < 60 && p.B < 60) return true;
+                }
+            return false;
+        }
+
         [Fact]
-        public void DocImg_IssuedTaxInvoice_IsFormSizedPngWithText()
+        public void DocImg_IssuedTaxInvoice_IsFormSizedPngWithTextAndSeal()
         {
             Contract c = Site.NewContract();
-            string acckey = IssueTaxBill(c);
+            byte[] seal;
+            using (Bitmap red = new Bitmap(40, 40))
+            using (MemoryStream gif = new MemoryStream())
+            {
+                using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
+                red.Save(gif, System.Drawing.Imaging.ImageFormat.Gif);
+                seal = gif.ToArray();
+            }
+            using (HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                Assert.Equal(HttpStatusCode.Found, UploadStamp(http, c, seal, "image/gif").StatusCode);
+            string acckey = IssueTaxBill(c, Site.Post("_stamp.aspx", "mode", "GETSTAMPID", "sinch_no", c.SinchNo, "svc_key", c.SvcKey).Expect("OK").Column("stamp_id"));
 
             using (Bitmap form = GetPng(Site.Url + "Images/BillImg/taxbill_red.png"))
             using (Bitmap bmp = GetPng(Site.Url + "DocImg.aspx?color=red&acckey=" + acckey))
             {
                 Assert.Equal(form.Size, bmp.Size);
                 Assert.True(HasInk(bmp));
+                Assert.True(HasRed(bmp));
             }
         }
 
