@@ -1,12 +1,12 @@
 <%@ Application Language="C#" %>
 <script runat="server">
-    // Mono 6.8 의 Page.ProcessRequest 는 Response.End() 가 던진 중단을 Thread.ResetAbort 로 푸는데, 여러 요청이
-    // 동시에 돌 때 드물게 "Unable to reset abort because no abort was requested." (ThreadStateException) 를 던진다.
-    // 페이지는 이미 응답을 다 썼으므로 이 예외만 지워서 Mono 의 오류 페이지 대신 페이지 자신의 응답이 나가게 한다.
-    void Application_Error(object sender, EventArgs e)
+    // Mono 6.8: 페이지가 Response.End() 의 ThreadAbortException 을 catch 로 삼키면 그 중단 요청이 스레드에 남는다.
+    // 그대로 두면 같은 스레드가 맡은 다음 요청에서 catch 절을 나올 때 다시 던져지고, Page.ProcessRequest 의
+    // Thread.ResetAbort 가 "Unable to reset abort because no abort was requested." 로 실패한다 (빈 응답이나 500).
+    // .NET 이었다면 이미 풀렸을 그 중단을 요청이 끝날 때 풀어 둔다.
+    void Application_EndRequest(object sender, EventArgs e)
     {
-        Exception ex = Server.GetLastError();
-        if (ex != null && ex.GetBaseException() is System.Threading.ThreadStateException)
-            Server.ClearError();
+        if ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
+            System.Threading.Thread.ResetAbort();
     }
 </script>

@@ -64,16 +64,19 @@ namespace AlriLia.Tests
         /// </summary>
         public static Contract NewContract(string packCode = "1", string endDate = "2099.12.31")
         {
-            string sinchNo, memId;
-            lock (random)
+            string sinchNo, memId, saupNo;
+            XmlDocument member;
+            do
             {
-                sinchNo = random.Next(100000, 999999).ToString();
+                // 앞선 테스트 실행이 같은 번호로 만든 계약이 DB 에 남아 있으면 다른 번호를 고른다.
+                lock (random)
+                    sinchNo = random.Next(100000, 999999).ToString();
                 memId = "mem" + sinchNo;
-            }
-            string saupNo = "1" + sinchNo + "890";
-
-            Post("_member.aspx", "mode", "INSERT", "mst_key", MasterKey, "mem_id", memId, "mem_pwd", "pw" + sinchNo,
-                "mem_saup_no", saupNo, "mem_bupin_name", "테스트상사" + sinchNo, "mem_owner_name", "김대표").Expect("OK");
+                saupNo = "1" + sinchNo + "890";
+                member = Post("_member.aspx", "mode", "INSERT", "mst_key", MasterKey, "mem_id", memId, "mem_pwd", "pw" + sinchNo,
+                    "mem_saup_no", saupNo, "mem_bupin_name", "테스트상사" + sinchNo, "mem_owner_name", "김대표");
+            } while (member.Ret() == "FAIL" && member.Msg() == "해당 회원ID는 이미 등록되어 있습니다.");
+            member.Expect("OK");
             Post("_service.aspx", "mode", "REGSERVICE", "mst_key", MasterKey, "mem_id", memId, "sinch_no", sinchNo,
                 "mng_id", "admin" + sinchNo, "mng_pwd", "pw", "mng_name", "김관리", "mng_email", "admin" + sinchNo + "@example.com",
                 "mng_htel", "010-1234-5678", "pack_code", packCode, "saup_no", saupNo, "bupin_name", "테스트상사" + sinchNo,
