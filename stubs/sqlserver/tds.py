@@ -20,6 +20,8 @@ class Conn:
 
     def __init__(self, sock):
         self.sock, self.packet_size, self.buf = sock, 4096, b''
+        self.poller = select.poll()  # select.select can't watch a descriptor of 1024 or more
+        self.poller.register(sock, select.POLLIN)
 
     def _read(self, n):
         while len(self.buf) < n:
@@ -48,9 +50,7 @@ class Conn:
         """True (and the packet consumed) if the client has sent an attention while a request runs."""
         head = self.buf
         if not head:
-            poller = select.poll()  # select.select can't watch a descriptor of 1024 or more
-            poller.register(self.sock, select.POLLIN)
-            if not poller.poll(0):
+            if not self.poller.poll(0):
                 return False
             head = self.sock.recv(1, socket.MSG_PEEK)
         if head and head[0] == ATTN:
