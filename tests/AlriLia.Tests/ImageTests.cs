@@ -44,23 +44,24 @@ namespace AlriLia.Tests
                 return new Bitmap(new MemoryStream(client.DownloadData(url)));
         }
 
-        private static bool HasInk(Bitmap bmp)
+        /// <summary>rowStep 줄마다 훑어 match 에 맞는 화소가 하나라도 있는지.</summary>
+        private static bool AnyPixel(Bitmap bmp, int rowStep, Func<Color, bool> match)
         {
-            for (int y = 0; y < bmp.Height; y += 2)
+            for (int y = 0; y < bmp.Height; y += rowStep)
                 for (int x = 0; x < bmp.Width; x++)
-                    if (bmp.GetPixel(x, y).GetBrightness() < 0.5f) return true;
+                    if (match(bmp.GetPixel(x, y))) return true;
             return false;
         }
 
+        private static bool HasInk(Bitmap bmp)
+        {
+            return AnyPixel(bmp, 2, p => p.GetBrightness() < 0.5f);
+        }
+
+        /// <summary>인감(빨간 GIF)의 화소가 있는지.</summary>
         private static bool HasRed(Bitmap bmp)
         {
-            for (int y = 0; y < bmp.Height; y++)
-                for (int x = 0; x < bmp.Width; x++)
-                {
-                    Color p = bmp.GetPixel(x, y);
-                    if (p.R > 200 && p.G < 60 && p.B < 60) return true;
-                }
-            return false;
+            return AnyPixel(bmp, 1, p => p.R > 200 && p.G < 60 && p.B < 60);
         }
 
         [Fact]
