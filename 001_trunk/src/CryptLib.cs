@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
@@ -126,7 +127,7 @@ namespace DRABETRO.CommonLibrary
                         break;
                 }
 
-                foreach (XmlElement element in encdoc.DocumentElement.ChildNodes)
+                foreach (XmlElement element in encdoc.DocumentElement.ChildNodes.Cast<XmlNode>().ToList())
                 {
                     EncryptedXml exml = new EncryptedXml();
                     byte[] encBytes = exml.EncryptData(element, encAlg, false);
@@ -190,7 +191,7 @@ namespace DRABETRO.CommonLibrary
                 encAlg.Key = GetKeyFromString(keyString32Bytes);
                 encAlg.IV = GetIV();
 
-                foreach (XmlElement element in rtndoc.DocumentElement.ChildNodes)
+                foreach (XmlElement element in rtndoc.DocumentElement.ChildNodes.Cast<XmlNode>().ToList())
                 {
                     EncryptedData ed = new EncryptedData();
                     ed.LoadXml(element);
