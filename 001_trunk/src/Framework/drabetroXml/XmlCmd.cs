@@ -100,7 +100,7 @@ namespace DRABETRO.CommonLibrary
             StringBuilder sbNodes = new StringBuilder();
             foreach (string sKey in dicData.Keys)
             {
-                sbNodes.Append("<COLUMN NAME=\"" + SecurityElement.Escape(sKey) + "\"><![CDATA[" + escapeCData(dicData[sKey].ToString()) + "]]></COLUMN>\n");
+                sbNodes.Append("<COLUMN NAME=\"" + SecurityElement.Escape(sKey) + "\"><![CDATA[" + escapeCData(dicData[sKey]) + "]]></COLUMN>\n");
             }
             return sbNodes.ToString();
         }
