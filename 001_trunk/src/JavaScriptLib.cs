@@ -27,6 +27,8 @@ namespace DRABETRO.CommonLibrary
             rtnMsg = rtnMsg.Replace("'", "'");
             rtnMsg = rtnMsg.Replace("\"", "\\\"");
             rtnMsg = rtnMsg.Replace("\r\n", "\\n");
+            rtnMsg = rtnMsg.Replace("\r", "\\n");
+            rtnMsg = rtnMsg.Replace("\n", "\\n");
 
             return rtnMsg;
         }
