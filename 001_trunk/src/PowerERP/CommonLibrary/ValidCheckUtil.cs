@@ -118,7 +118,7 @@ namespace DRABETRO.CommonLibrary
 
             try
             {
-                  Regex re = new Regex(@"^01[16789]\-\d{2,4}\-\d{3,4}$");
+                  Regex re = new Regex(@"^01[016789]\-\d{2,4}\-\d{3,4}$");
                   bResult = re.IsMatch(cellPhoneNumber);
             }
             catch(Exception e)
