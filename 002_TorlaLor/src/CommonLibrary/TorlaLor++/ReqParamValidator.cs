@@ -231,7 +231,7 @@ namespace DRABETRO.CommonLibrary.TorlaLor
                                                                                 rp.Name, rp.MaxCount, reqParams.GetValues( rp.Name ).Length ) );
                         }
 
-                        foreach (string reqParamValue in reqParams.GetValues( rp.Name )[ 0 ].Split( ',' ))
+                        foreach (string reqParamValue in reqParams.Get( rp.Name ).Split( ',' ))
                         {
                             if ( rp.IsNullable == false || reqParamValue != string.Empty )
                             {
