@@ -132,13 +132,13 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                         for (int i = 0; i < paramValuesForKey.Length; i++)
                         {
                             if (paramString.Length > 0) paramString.Append("&");
-                            paramString.Append(key + "=" + paramValuesForKey[i]);
+                            paramString.Append(key + "=" + HttpUtility.UrlEncode(paramValuesForKey[i], System.Text.Encoding.Default));
                         }
                     }
                     else
                     {
                         if (paramString.Length > 0) paramString.Append("&");
-                        paramString.Append(key + "=" + requestParam.GetString(key));
+                        paramString.Append(key + "=" + HttpUtility.UrlEncode(requestParam.GetString(key), System.Text.Encoding.Default));
                     }
 
                 }
