@@ -50,7 +50,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             drabetroHashtable hParamData = new drabetroHashtable();
 
             hParamData.Add("mode", "GETDOCSTATE_ACCKEY");
-            hParamData.Add("acckey", acckey.Value.Trim());
+            hParamData.Add("acckey", HttpUtility.UrlEncode(acckey.Value.Trim()));
 
             // 문서 기본 정보 조회
             string sResult = GetRequest("_document.aspx", hParamData);
@@ -158,7 +158,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 return;
             }
 
-            hParamData.Add("acckey", acckey.Value.Trim());
+            hParamData.Add("acckey", HttpUtility.UrlEncode(acckey.Value.Trim()));
             hParamData.Add("comment", HttpUtility.UrlEncode(txtComment.Value.Trim()));
 
             // 문서 기본 정보 조회
