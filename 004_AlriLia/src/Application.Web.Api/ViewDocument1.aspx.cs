@@ -246,7 +246,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             }
             if (NTS_return_state.Value == "3" && NTS_process_statuscode.Value == "SUC001")
             {
-                print_msg1.Value = "<font color='blue'><b>* 이 전자세금계산서는  " + create_time + "  에 발행되었으며, 국세청 전송에 성공했습니다.<a href=\"javascript:DownloadXmlDocument('" + acckey.Value + "')\">(XML 원본문서 다운로드)</a></b></font>";
+                print_msg1.Value = "<font color='blue'><b>* 이 전자세금계산서는  " + create_time + "  에 발행되었으며, 국세청 전송에 성공했습니다.<a href=\"javascript:DownloadXmlDocument('" + HttpUtility.HtmlAttributeEncode(Uri.EscapeDataString(HttpUtility.JavaScriptStringEncode(acckey.Value))) + "')\">(XML 원본문서 다운로드)</a></b></font>";
                 ntsMsg.Append(print_msg1.Value);
                 print_msg1.Value = "* 이 전자세금계산서는  " + create_time + "  에 발행되었으며, 국세청 전송에 성공했습니다.";
             }
@@ -297,7 +297,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                 fileList.Append("    <td width=\"520\" height=\"25\" background=\"images/filebox.gif\">");
                 fileList.Append("        <table cellpadding=\"0\" cellspacing=\"0\" border=\"0\">");
                 fileList.Append("	        <tr>");
-                fileList.Append("		        <td style=\"font-size:12px; color:#555555; padding-left:10px; padding-top:4px;\"><a href=\"javascript:DownloadFile('" + acc_key + "')\"><b>" + filename + "</b></a></td>");
+                fileList.Append("		        <td style=\"font-size:12px; color:#555555; padding-left:10px; padding-top:4px;\"><a href=\"javascript:DownloadFile('" + acc_key + "')\"><b>" + HttpUtility.HtmlEncode(filename) + "</b></a></td>");
                 fileList.Append("	        </tr>");
                 fileList.Append("        </table>");
                 fileList.Append("    </td>");
@@ -434,13 +434,13 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                         for (int i = 0; i < valueArr.Length; i++)
                         {
                             if (RequestStr.Length > 0) RequestStr.Append("&");
-                            RequestStr.Append(key + "=" + valueArr[i]);
+                            RequestStr.Append(key + "=" + HttpUtility.UrlEncode(valueArr[i], Encoding.Default));
                         }
                     }
                     else
                     {
                         if (RequestStr.Length > 0) RequestStr.Append("&");
-                        RequestStr.Append(key + "=" + requestParam.GetString(key));
+                        RequestStr.Append(key + "=" + HttpUtility.UrlEncode(requestParam.GetString(key), Encoding.Default));
                     }
                 }
             }
