@@ -1870,6 +1870,8 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             {
                 string LogMsg = "clsDocument>SEND: \nFunction : Send: \nError : " + ex.Message.ToString();
                 EventLog.WriteEntry("AlriLiaApi_debug_Send", LogMsg);
+                pr.IsError = true;
+                pr.ReturnMessage = ex.Message.ToString();
             }
             doCheckError(ref pr, "메일 발송에 실패하였습니다.\n(" + pr.ReturnMessage.Trim() + ")");
 
