@@ -62,7 +62,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                     imgUrl += "/";
                 }
 
-                imgUrl += "DocImg.aspx?color=" + m_sColor.Trim() + "&print=1";
+                imgUrl += "DocImg.aspx?color=" + HttpUtility.UrlEncode(m_sColor.Trim()) + "&print=1";
                 #endregion
 
                 StringBuilder div = new StringBuilder();
