@@ -75,7 +75,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                     imgUrl += "/";
                 }
 
-                imgUrl += "DocImg.aspx?color=" + m_sColor + "&print=" + m_sPrint;
+                imgUrl += "DocImg.aspx?color=" + m_sColor + "&print=" + HttpUtility.UrlEncode(m_sPrint);
                 #endregion
 
                 StringBuilder div = new StringBuilder();
