@@ -19,6 +19,11 @@ namespace DRABETRO.AlriLia.Application.Web.Api
     {
         private const string PasswordParamName = "mng_pwd";
         private const string MaskedValue = "****";
+        private static readonly string[] SensitiveServerVariableNames =
+        {
+            "QUERY_STRING", "HTTP_COOKIE", "AUTH_PASSWORD", "HTTP_AUTHORIZATION",
+            "ALL_HTTP", "ALL_RAW", "UNENCODED_URL", "HTTP_URL", "CACHE_URL"
+        };
 
         //
         // Constructor
@@ -125,7 +130,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             logStrBuilder.Append(" - RequestPage: " + PageName + "\n");
             logStrBuilder.Append(" - GetVariables(QueryStrings): " + MaskPassword(base.Request.QueryString) + "\n");
             logStrBuilder.Append(" - PostVariables(Form): " + MaskPassword(base.Request.Form) + "\n");
-            logStrBuilder.Append(" - ServerVariables: " + base.Request.ServerVariables + "\n");
+            logStrBuilder.Append(" - ServerVariables: " + MaskServerVariables(base.Request.ServerVariables) + "\n");
             logStrBuilder.Append("\n");
 
             logStrBuilder.Append("ResponseInformation: \n");
@@ -196,6 +201,18 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             NameValueCollection maskedVariables = HttpUtility.ParseQueryString(variables.ToString());
             if (maskedVariables[PasswordParamName] != null)
                 maskedVariables[PasswordParamName] = MaskedValue;
+            return maskedVariables.ToString();
+        }
+
+        private static string MaskServerVariables(NameValueCollection variables)
+        {
+            NameValueCollection maskedVariables = HttpUtility.ParseQueryString(string.Empty);
+            foreach (string key in variables.AllKeys)
+            {
+                bool sensitive = Array.Exists(SensitiveServerVariableNames,
+                    name => string.Equals(name, key, StringComparison.OrdinalIgnoreCase));
+                maskedVariables[key] = sensitive ? MaskedValue : variables[key];
+            }
             return maskedVariables.ToString();
         }
 
