@@ -267,10 +267,10 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
                 url.Append(System.Web.HttpContext.Current.Request.Url.Scheme);
                 url.Append(Uri.SchemeDelimiter);
-                url.Append(System.Web.HttpContext.Current.Request.Url.Host);
+                string localAddr = System.Web.HttpContext.Current.Request.ServerVariables["LOCAL_ADDR"];
+                url.Append(localAddr.Contains(":") ? "[" + localAddr + "]" : localAddr);
 
-                if (!System.Web.HttpContext.Current.Request.Url.IsDefaultPort)
-                    url.Append(":" + System.Web.HttpContext.Current.Request.Url.Port);
+                url.Append(":" + System.Web.HttpContext.Current.Request.ServerVariables["SERVER_PORT"]);
 
                 url.Append("/" + Settings.Default.ConfigAppName + "/");
 
