@@ -173,7 +173,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 // 진행상태 검증
                 string sProcState = "";
                 if (hMasterData.GetString("proc_state") == "") hMasterData["proc_state"] = "W";
-                sProcState = hMasterData.GetString("proc_state").Trim();
+                sProcState = CommonLibrary.StringLib.AddQuotation(hMasterData.GetString("proc_state").Trim());
 
                 string sCancleCancleYN = "N";     // 당초 취소발행에 대하여 취소를 하였는지여부 체크. '0' 당초 발행분 상태, 'Y' 취소한 상태
                 string sCancleProcState = "";     // 취소 발행일 경우의 진행 여부
