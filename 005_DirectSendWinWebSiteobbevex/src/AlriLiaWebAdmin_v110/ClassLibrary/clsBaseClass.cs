@@ -1031,7 +1031,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 }
                 else
                 {
-                    SpInfo.IsError = false;
+                    SpInfo.IsError = true;
                 }
 
                 SpInfo.ReturnValue = responseData;
