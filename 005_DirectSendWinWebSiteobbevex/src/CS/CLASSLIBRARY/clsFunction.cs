@@ -341,7 +341,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             "'" + StringLib.AddQuotation(pbillMailParam.DpDate) + "'," +
                             "'" + StringLib.AddQuotation(pbillMailParam.RegistNo) + "'," +
                             "'" + StringLib.AddQuotation(pbillMailParam.FirmName) + "'," +
-                            StringLib.AddQuotation(pbillMailParam.TotAmt.Replace(",", "")) + "," +
+                            "'" + StringLib.AddQuotation(pbillMailParam.TotAmt.Replace(",", "")) + "'," +
                             "'" + StringLib.AddQuotation(pbillMailParam.RcptName) + "'," +
                             "'" + StringLib.AddQuotation(pbillMailParam.RcptHtel) + "'," +
                             "'" + StringLib.AddQuotation(pbillMailParam.RcptEmail) + "'," +
@@ -572,6 +572,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
             }
             catch (Exception ex)
             {
+                procReturnInfo.IsError = true;
+                procReturnInfo.ReturnMessage = ex.Message;
                 if (m_IsWriteEventLog != null && m_IsWriteEventLog == "1")
                 {
                     string eventLogMessage = "clsFunction>SendBillMail_Exception : \nExMessage : " + ex.Message + "\nExStackTrace : " + ex.StackTrace;
