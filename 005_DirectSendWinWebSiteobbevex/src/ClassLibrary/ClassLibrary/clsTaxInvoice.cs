@@ -119,7 +119,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 m_sMailAgentUrl = mailAgentUrl;
             }
 
-            if (!m_sMailAgentUrl.Trim().EndsWith("/"))
+            if (null != m_sMailAgentUrl && !m_sMailAgentUrl.Trim().EndsWith("/"))
             {
                 m_sMailAgentUrl += "/";
             }
@@ -1537,6 +1537,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                         EventLog.WriteEntry("AlriLiaApi", sDbgMsg7);
                     }
+                    continue;
                 }
 
                 DataRow drDoc = dsDoc.Tables[0].Rows[0];
@@ -1680,6 +1681,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                         EventLog.WriteEntry("AlriLiaApi", sDbgMsg8);
                     }
+                    procRetInfo.IsError = true;
+                    procRetInfo.ReturnMessage = ex.Message;
 
 
                 }
@@ -1688,8 +1691,11 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 #endregion
             }
 
-            procRetInfo.Result = true;
-            procRetInfo.ReturnMessage = "OK";
+            if (!procRetInfo.IsError)
+            {
+                procRetInfo.Result = true;
+                procRetInfo.ReturnMessage = "OK";
+            }
             return procRetInfo;
         }
 
@@ -1754,6 +1760,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                         EventLog.WriteEntry("AlriLiaApi", sDbgMsg9);
                     }
+                    continue;
                 }
 
                 DataRow drDoc = dsDoc.Tables[0].Rows[0];
@@ -1889,6 +1896,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                         EventLog.WriteEntry("AlriLiaApi", sDbgMsg10);
                     }
+                    procRetInfo.IsError = true;
+                    procRetInfo.ReturnMessage = ex.Message;
 
 
                 }
@@ -1897,8 +1906,11 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 #endregion
             }
 
-            procRetInfo.Result = true;
-            procRetInfo.ReturnMessage = "OK";
+            if (!procRetInfo.IsError)
+            {
+                procRetInfo.Result = true;
+                procRetInfo.ReturnMessage = "OK";
+            }
             return procRetInfo;
         }
         #region 전송취소
