@@ -234,7 +234,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
             if (sMem_no != "")
             {
-                strMakeWhere.Append(" mem_no IN (" + StringLib.AddQuotation(sMem_no) + ") ");
+                strMakeWhere.Append(" mem_no IN (" + Regex.Replace(sMem_no, "[^0-9,]", "") + ") ");
                 return strMakeWhere.ToString();
             }
 
@@ -275,10 +275,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
 		{
 			string strMakeOrderBy = "";
 
-			if (hData.GetString("orderby__ordname").Trim() != "" )
+			if (Regex.IsMatch(hData.GetString("orderby__ordname").Trim(), "^[A-Za-z_][A-Za-z0-9_]*$"))
 			{
 				strMakeOrderBy = " ORDER BY " + StringLib.AddQuotation(hData.GetString("orderby__ordname").Trim()) + " "; 
-				strMakeOrderBy = strMakeOrderBy + " " + hData.GetString("orderby__ordtype").Trim();
+				strMakeOrderBy = strMakeOrderBy + " " + (Regex.IsMatch(hData.GetString("orderby__ordtype").Trim(), "^(?i:asc|desc)$") ? hData.GetString("orderby__ordtype").Trim() : "");
 			}
 
 			if ( strMakeOrderBy.Trim() == "")
@@ -300,8 +300,12 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 			string sTmpLine = hData.GetString("page__lines").Trim();
 			string sTmpPage = hData.GetString("page__pg").Trim();
+			int iTmpLine, iTmpPage;
 
-			if (sTmpPage == "" || sTmpPage == "0")
+			if (!int.TryParse(sTmpLine, out iTmpLine))
+				return strMakeLimit;
+
+			if (!int.TryParse(sTmpPage, out iTmpPage) || iTmpPage == 0)
 			{
 				sTmpPage = "1";
 			}
@@ -800,7 +804,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 					throw new Exception("SMS 서비스키에 필요한 환경설정에 시스템 코드(system_code)가 지정되지 않아 신청을 진행할 수 없습니다.");
 				}
 
-                sSQL = "SELECT offer_volume FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+                sSQL = "SELECT offer_volume FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
                 sSvcCnt = DbUtil.fnGetScalarValue(ref sqlConn, sSQL, m_IsWriteEventLog, m_DbCommandTimeout);
                 if (int.Parse(sSvcCnt) <= 0)
                 {
@@ -899,7 +903,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 					" tariff_method, offer_months, offer_months_amt, "+
 					" offer_volume, offer_volume_amt, 0, CONVERT(VARCHAR(10), GETDATE(), 102), GETDATE(), '신규신청 서비스유닛' "+
                     " FROM svcunitmst " +
-					" WHERE svcunit_code = " + StringLib.AddQuotation(hData.GetString("svcunit_code"));
+					" WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 					iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 					if ( iTrnCnt <= 0)
 					{
@@ -946,7 +950,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 							+ StringLib.AddQuotation(hData.GetString("pgtran_no")) + "', getdate(), '"
 							+ StringLib.AddQuotation(sNewSinchNo) + "',"
 							+ StringLib.AddQuotation(hData.GetString("use_amt")) + ","
-							+ hData.GetString("inst_amt") + "," + hData.GetString("pay_amt") + ")";
+							+ hData.GetNumeric("inst_amt", 0) + "," + hData.GetNumeric("pay_amt", 0) + ")";
 						iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 						if (iTrnCnt <= 0)
 						{
@@ -962,7 +966,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 						// SinchPaySlv 등록
 						sSQL = "INSERT INTO sinchpayslv (paysid, svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, sinch_volume, sinch_volume_amt) SELECT "
-							+ sPaySId + " , svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+							+ sPaySId + " , svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 						iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 						if (iTrnCnt <= 0)
 						{
@@ -1004,7 +1008,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
             try
             {
-                if ((hData.GetString("pay_method").Equals("1") || hData.GetString("pay_method").Equals("2")) && !hData.GetString("pay_amt").Equals("0") || bIsFree)
+                if (!procRtnInfo.IsError && ((hData.GetString("pay_method").Equals("1") || hData.GetString("pay_method").Equals("2")) && !hData.GetString("pay_amt").Equals("0") || bIsFree))
                 {
                     clsDirectSMS SMS = new clsDirectSMS();
                     ProcReturnInfo procRtnInfoSms = SMS.AddSmsService(sDirectSmsSystemCode, sSmsSvcNo, sSvcCnt);
@@ -1108,7 +1112,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             " offer_months, offer_months_amt, " +
                             " offer_volume, offer_volume_amt, 0, CONVERT(VARCHAR(10), GETDATE(), 102), GETDATE(), 'SMS 추가신청 서비스유닛', svctype_code, '" + sPayState + "'" +
                             " FROM svcunitmst " +
-                            " WHERE svcunit_code = " + hData.GetString("svcunit_code");
+                            " WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
                     iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
                     if ( iTrnCnt <= 0)
                     {
@@ -1116,7 +1120,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     }
 
 
-                    sSQL = "SELECT tariff_method, offer_volume, offer_months FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+                    sSQL = "SELECT tariff_method, offer_volume, offer_months FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
                     string[] svcUnitInfo = new string[3];  // 이용조건(1:기간,2:충전,3:종량), 서비스가격(수량), 이용개월
                     if (DbUtil.fnGetSingleRow(ref sqlConn, sSQL, ref svcUnitInfo, m_DbCommandTimeout).Equals("0"))
                     {
@@ -1161,7 +1165,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                     // SinchPaySlv 등록
                     sSQL = "INSERT INTO sinchpayslv (paysid, svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, sinch_volume, sinch_volume_amt, rmk) SELECT "
-                        + sPaySId + ", svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt, '서비스유닛 추가/연장 신청결제' FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+                        + sPaySId + ", svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt, '서비스유닛 추가/연장 신청결제' FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
                     iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
                     if ( iTrnCnt <= 0)
                     {
@@ -1582,7 +1586,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                 + " tariff_method, offer_months, offer_months_amt, "
                                 + " offer_volume, offer_volume_amt, 0, CONVERT(VARCHAR(10), GETDATE(), 102), '"+sSinchRegDate+"', '신규신청 서비스유닛', '2' "
                                 + " FROM svcunitmst "
-                                + " WHERE svcunit_code = " + hData.GetString("svcunit_code");
+                                + " WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
                         iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
                         if (iTrnCnt <= 0)
                         {
@@ -1635,7 +1639,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                 + sSinchRegDate + "', '" // 서비스 신청일자로 통일
                                 + StringLib.AddQuotation(sNewSinchNo) + "',"
                                 + StringLib.AddQuotation(hData.GetString("use_amt")) + ","
-                                + hData.GetString("inst_amt") + "," + hData.GetString("pay_amt") + ")";
+                                + hData.GetNumeric("inst_amt", 0) + "," + hData.GetNumeric("pay_amt", 0) + ")";
                             iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
                             if (iTrnCnt <= 0)
                             {
@@ -1651,7 +1655,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                             // SinchPaySlv 등록
                             sSQL = "INSERT INTO sinchpayslv (paysid, svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, sinch_volume, sinch_volume_amt) SELECT "
-                                + sPaySId + " , svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+                                + sPaySId + " , svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
                             iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
                             if (iTrnCnt <= 0)
                             {
@@ -1773,7 +1777,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 					// 사용기간 연장하기 : 종량제 서비스가 아닐 경우만...
 					// 서비스 연장하기  - END_DATE 갱신..
-					sSQL = "SELECT tariff_method, offer_months FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+					sSQL = "SELECT tariff_method, offer_months FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 					string[] sSvcUnitInfo = new string[2];			// 이용조건(1:기간,2:충전,3:종량), 기간제일 경우 이용개월
 					if(DbUtil.fnGetSingleRow(ref sqlConn,sSQL,ref sSvcUnitInfo, m_DbCommandTimeout).Equals("0"))
 					{
@@ -1819,7 +1823,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 						+ " offer_months, offer_months_amt, "
 						+ " offer_volume, offer_volume_amt, 0, CONVERT(VARCHAR(10), GETDATE(), 102), '"+sSinchRegDate+"', '추가신청 서비스유닛', svctype_code, '" + sPayState + "'"
 						+ " FROM svcunitmst " 
-						+ " WHERE svcunit_code = " + hData.GetString("svcunit_code");
+						+ " WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 					iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 					if ( iTrnCnt <= 0)
 					{
@@ -1868,7 +1872,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 						// SinchPaySlv 등록
 						sSQL = "INSERT INTO sinchpayslv (paysid, svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, sinch_volume, sinch_volume_amt, rmk) SELECT " 
-							+ sPaySId + ", svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt, '서비스유닛 추가/연장 신청결제' FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+							+ sPaySId + ", svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt, '서비스유닛 추가/연장 신청결제' FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 						iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 						if ( iTrnCnt <= 0)
 						{
@@ -1929,7 +1933,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 					}
 
 					// 서비스유닛 정보 조회
-					sSQL = "SELECT tariff_method, offer_months FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+					sSQL = "SELECT tariff_method, offer_months FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 					string[] sSvcUnitInfo = new string[2];			// 이용조건(1:기간,2:충전,3:종량), 기간제일 경우 이용개월
 					if(DbUtil.fnGetSingleRow(ref sqlConn,sSQL,ref sSvcUnitInfo, m_DbCommandTimeout).Equals("0"))
 					{
@@ -1962,7 +1966,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 						+ " offer_months, offer_months_amt, "
 						+ " offer_volume, offer_volume_amt, 0, CONVERT(VARCHAR(10), GETDATE(), 102), GETDATE(), '추가신청 서비스유닛', svctype_code, '2'"
 						+ " FROM svcunitmst " 
-						+ " WHERE svcunit_code = " + hData.GetString("svcunit_code");
+						+ " WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 					iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 					if ( iTrnCnt <= 0)
 					{
@@ -2040,7 +2044,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 					// SinchPaySlv 등록
 					sSQL = "INSERT INTO sinchpayslv (paysid, svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, sinch_volume, sinch_volume_amt, rmk) SELECT " 
-						+ sPaySId + ", svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt, '매입세금계산서 전용 서비스 --> 결제서비스로 변경' FROM svcunitmst WHERE svcunit_code = " + hData.GetString("svcunit_code");
+						+ sPaySId + ", svcunit_code, svcunit_name, tariff_method, offer_months, offer_months_amt, offer_volume, offer_volume_amt, '매입세금계산서 전용 서비스 --> 결제서비스로 변경' FROM svcunitmst WHERE svcunit_code = '" + StringLib.AddQuotation(hData.GetString("svcunit_code")) + "'";
 					iTrnCnt = DbUtil.fnExecuteNonTranCommand(ref sqlConn, sSQL, m_DbCommandTimeout);
 					if ( iTrnCnt <= 0)
 					{
@@ -2253,6 +2257,14 @@ namespace DRABETRO.AlriLia.ClassLibrary
 							{
 								sNewVal = "CONVERT(DATETIME,'" + StringLib.AddQuotation(sNewVal) + "')";
 							}
+							else
+							{
+								sNewVal = "'" + StringLib.AddQuotation(sNewVal) + "'";
+							}
+							if (!Regex.IsMatch(sCol, "^[A-Za-z_][A-Za-z0-9_]*$"))
+							{
+								throw new Exception("수정할 항목명이 올바르지 않습니다.");
+							}
 
 							if (strMakeQuery.Length > 0)
 							{
@@ -2396,6 +2408,14 @@ namespace DRABETRO.AlriLia.ClassLibrary
 							else if (sType == "d")
 							{
 								sNewVal = "CONVERT(DATETIME,'" + StringLib.AddQuotation(sNewVal) + "')";
+							}
+							else
+							{
+								sNewVal = "'" + StringLib.AddQuotation(sNewVal) + "'";
+							}
+							if (!Regex.IsMatch(sCol, "^[A-Za-z_][A-Za-z0-9_]*$"))
+							{
+								throw new Exception("수정할 항목명이 올바르지 않습니다.");
 							}
 
 							// SINCHMST LIST
