@@ -406,6 +406,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
             if (OrderBy.Trim() == "")
                 OrderBy = " ORDER BY dp_date DESC ";
+            else if (OrderBy.Trim().ToUpper().Contains("DOCKEY") == true)
+                OrderBy = OrderBy.ToUpper().Replace("DOCKEY", "m.dockey");
 
             OrderBy += ", m.dockey DESC ";
 
