@@ -112,6 +112,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 sqlConn.Open();
             }
 
+            try
+            {
             // 연동연결
             if ((reverse_sqlConn != null) && reverse_sqlConn.State == ConnectionState.Closed)
             {
@@ -327,6 +329,21 @@ namespace DRABETRO.AlriLia.ClassLibrary
             procResult.Result = true;
 
             return procResult;
+            }
+            finally
+            {
+                if (reverse_sqlConn != null)
+                {
+                    reverse_sqlConn.Close();
+                    reverse_sqlConn.Dispose();
+                }
+
+                if (cnsgn_sqlConn != null)
+                {
+                    cnsgn_sqlConn.Close();
+                    cnsgn_sqlConn.Dispose();
+                }
+            }
         }
 
 
