@@ -662,7 +662,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 this.img_width = objImg.Width.ToString();
                 this.img_height = objImg.Height.ToString();
             }
-            catch { }
+            catch
+            {
+                throw;
+            }
             finally
             {
                 if (bmp != null)
