@@ -72,6 +72,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                        + "SqlMessage : " + info.SqlMessage;
                         EventLog.WriteEntry("AlriLiaApi", sLogMsg);
                     }
+                    return info;
                 }
             }
             catch (Exception ex)
@@ -253,6 +254,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 info.SqlQuery = sQuery;
                 info.SqlMessage = ex.Message;
 
+                if (TosinchNoDB != null)
+                {
+                    DbUtil.fnTranRollback(ref TosinchNoDB, ref TosinchNoDBTran);
+                }
                 DbUtil.fnTranRollback(ref sqlConn, ref tran);
                 if (pairDB != null)
                 {
@@ -310,6 +315,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     info.SqlQuery = sQuery;
                     info.SqlMessage = ex.Message;
 
+                    if (TosinchNoDB != null)
+                    {
+                        DbUtil.fnTranRollback(ref TosinchNoDB, ref TosinchNoDBTran);
+                    }
                     DbUtil.fnTranRollback(ref sqlConn, ref tran);
                     if (pairDB != null)
                     {
@@ -429,6 +438,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     info.SqlQuery = sQuery;
                     info.SqlMessage = ex.Message;
 
+                    if (TosinchNoDB != null)
+                    {
+                        DbUtil.fnTranRollback(ref TosinchNoDB, ref TosinchNoDBTran);
+                    }
                     DbUtil.fnTranRollback(ref sqlConn, ref tran);
                     if (pairDB != null)
                     {
@@ -487,6 +500,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     info.SqlQuery = sQuery;
                     info.SqlMessage = ex.Message;
 
+                    if (TosinchNoDB != null)
+                    {
+                        DbUtil.fnTranRollback(ref TosinchNoDB, ref TosinchNoDBTran);
+                    }
                     DbUtil.fnTranRollback(ref sqlConn, ref tran);
                     if (pairDB != null)
                     {
