@@ -322,6 +322,13 @@ namespace DRABETRO.AlriLia.ClassLibrary {
 				return ri;
 			}
 
+			if(dsDocMaster.Tables.Count == 0 || dsDocMaster.Tables[0].Rows.Count == 0) {
+				ri.IsError = true;
+				ri.ReturnMessage = "유효하지 않은 입력 데이터입니다.";
+				ri.SqlQuery = sQuery;
+				return ri;
+			}
+
 			// 원본 문서 처리상태, 읽기상태 정보 셋팅
 			// 수정세금일 경우
 			string sRvrsSinchNo = dsDocMaster.Tables[0].Rows[0]["reverse_sinch_no"].ToString().Trim();
