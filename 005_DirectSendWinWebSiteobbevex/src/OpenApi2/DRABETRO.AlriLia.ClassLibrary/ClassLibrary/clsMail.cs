@@ -95,7 +95,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                     foreach (string value in arrCc)
                     {
-                        addrMessage.CC.Add(value);
+                        if (value.Trim() != "") addrMessage.CC.Add(value.Trim());
                     }
                 }
 
@@ -106,7 +106,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                     foreach (string value in arrBcc)
                     {
-                        addrMessage.Bcc.Add(value);
+                        if (value.Trim() != "") addrMessage.Bcc.Add(value.Trim());
                     }
                 }
 
