@@ -570,8 +570,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                     if (sConsignorDockey.Trim() != "0" && sConsignorDockey.Trim() != "")
                     {
-                        sDareResult = "SELECT TOP 1 ISNULL(gkey,0) FROM " + (sBuyGubn == "0" ? BUYDOC_MASTER_TABLE : DOC_MASTER_TABLE) + " WHERE dockey = " + sConsignorDockey + " ORDER BY dockey DESC";
-                        sCnsgnGkey = DbUtil.fnGetScalarValue(ref sqlConn, sDareResult, m_IsWriteEventLog, m_DbCommandTimeout);
+                        sDareResult = "SELECT TOP 1 ISNULL(gkey,0) FROM " + (sBuyGubn == "0" ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE) + " WHERE dockey = " + sConsignorDockey + " ORDER BY dockey DESC";
+                        sCnsgnGkey = DbUtil.fnGetScalarValue(ref sqlConsignorConn, sDareResult, m_IsWriteEventLog, m_DbCommandTimeout);
                     }
                 }
                 else
