@@ -781,7 +781,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 strQuery += @"" + StringLib.AddQuotation(hUpdateData.GetString("sinch_no")) + "','";
                 strQuery += @"" + StringLib.AddQuotation(hUpdateData.GetString("tm_refer_email")) + "','";
                 strQuery += @"" + StringLib.AddQuotation(hUpdateData.GetString("tm_sender_email")) + "','";
-                strQuery += @"" + StringLib.AddQuotation(hUpdateData.GetString("tm_sender_name")) + "')";
+                strQuery += @"" + StringLib.AddQuotation(System.Web.HttpUtility.UrlDecode(hUpdateData.GetString("tm_sender_name"))) + "')";
             }
             else //아닐 경우 업데이트
             {
