@@ -194,7 +194,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     {
                         sDocKeys2 += ",";
                     }
-                    sDocKeys2 += ds1.Tables[0].Rows[i]["subkey"].ToString().Trim();
+                    sDocKeys2 += "'" + StringLib.AddQuotation(ds1.Tables[0].Rows[i]["subkey"].ToString().Trim()) + "'";
                 }
             }
 
@@ -370,7 +370,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
             string sMasterTable = (sBuyGubn == "0" ? DOC_MASTER_TABLE : BUYDOC_MASTER_TABLE);
             string sTaxTable = (sBuyGubn == "0" ? DOC_NTSTAXINVOICE_TABLE : BUYDOC_NTSTAXINVOICE_TABLE);
 
-            string sQryCond = MakeCondition(hDocData);
+            string sQryCond = MakeCondition(hDocData, sBuyGubn ?? "");
             string qry_DocSql = "";
 
             qry_DocSql = " SELECT COUNT(*) AS total FROM " + sMasterTable + " AS m " +
