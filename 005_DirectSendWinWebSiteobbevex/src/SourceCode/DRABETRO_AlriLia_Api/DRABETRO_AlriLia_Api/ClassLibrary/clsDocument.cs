@@ -55,7 +55,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     " SELECT GETDATE(), " +
                     " '" + StringLib.AddQuotation(sendlog.sSendState.Trim()) + "', " +
                     " '" + StringLib.AddQuotation(sendlog.sProcMsg.Trim()) + "', " +
-                    " " + StringLib.AddQuotation(sendlog.sDockey.Trim()) + ", " +
+                    " '" + StringLib.AddQuotation(sendlog.sDockey.Trim()) + "', " +
                     " '" + StringLib.AddQuotation(sendlog.sDocGubn.Trim()) + "', " +
                     " '" + StringLib.AddQuotation(sendlog.sProcState.Trim()) + "', " +
                     " '" + StringLib.AddQuotation(sendlog.sItem.Trim()) + "', " +
@@ -116,7 +116,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                         continue;
                     if (sDocKeyList.Trim() != "")
                         sDocKeyList += ",";
-                    sDocKeyList += aDocKeys[i];
+                    sDocKeyList += "'" + StringLib.AddQuotation(aDocKeys[i]) + "'";
                 }
 
                 sSql =
@@ -179,16 +179,18 @@ namespace DRABETRO.AlriLia.ClassLibrary
                             sRtn = DbUtil.fnGetSingleRow(ref conn, sSql, ref aParams, m_DbCommandTimeout);
                             if (sRtn.Trim() != "1")
                             {
+                                conn.Close();
+                                conn.Dispose();
                                 continue;
                             }
                             string sPrintState2 = aParams[1].Trim();
                             if (sPrintState2 == "3")
-                                continue;
+                            { conn.Close(); conn.Dispose(); continue; }
 
                             if (sPrintState2.Trim() == "") sPrintState2 = "0";
                             int nNewPrintState2 = 0;
                             int nCheck2 = (int.Parse(sPrintState2) & int.Parse((sPrintGubn == "1" ? "2" /*자체인쇄*/ : "1" /*그외인쇄*/)));
-                            if (nCheck2 == int.Parse((sPrintGubn == "1" ? "2" /*자체인쇄*/ : "1" /*그외인쇄*/))) continue;
+                            if (nCheck2 == int.Parse((sPrintGubn == "1" ? "2" /*자체인쇄*/ : "1" /*그외인쇄*/))) { conn.Close(); conn.Dispose(); continue; }
                             if (nCheck2 == 0)
                             {
                                 nNewPrintState2 = int.Parse(sPrintState2) + int.Parse((sPrintGubn == "1" ? "2" /*자체인쇄*/ : "1" /*그외인쇄*/));
@@ -422,7 +424,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     string sResultPrintState = "0";
                     //원본 3도 있지만 4건으로 묶어서 사용하다보니 지금은 3건만 사용
                     sSql = "SELECT print_state FROM " + sMasterTable1 + " WHERE  dockey = " + sDocKey;
-                    string sPsOrp = DbUtil.fnGetScalarValue(ref this.sqlConn, sSql, m_IsWriteEventLog, m_DbCommandTimeout);
+                    string sPsOrp = DbUtil.fnGetScalarValue(ref conn, sSql, m_IsWriteEventLog, m_DbCommandTimeout);
                     sSql = "SELECT print_state FROM " + sMasterTable2 + " WHERE  dockey = " + sReverseDocKey;
                     string sPsRev = DbUtil.fnGetScalarValue(ref conn2, sSql, m_IsWriteEventLog, m_DbCommandTimeout);
 
@@ -490,7 +492,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
             string sSlaveTable = sBuyGubn == "0" ? DOC_SLAVE_TABLE : BUYDOC_SLAVE_TABLE;
 
             string sSql = "UPDATE " + sMasterTable + " SET read_state='1', first_rtime=GETDATE() " +
-                          "WHERE dockey = " + StringLib.AddQuotation(sDocKey) +
+                          "WHERE dockey = '" + StringLib.AddQuotation(sDocKey) + "'" +
                           " AND proc_state != 'W' AND read_state = '0'";
 
             //문서수신처리결과(첫수신)
@@ -521,7 +523,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
             //문서수신처리결과(최종수신)
             sSql = "UPDATE " + sMasterTable + " SET last_rtime=GETDATE() " +
-                   "WHERE dockey = " + StringLib.AddQuotation(sDocKey) + " ";
+                   "WHERE dockey = '" + StringLib.AddQuotation(sDocKey) + "' ";
 
             nRowsAffected = 0;
             try
@@ -595,13 +597,13 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     "WHERE dockey = " + StringLib.AddQuotation(sDocKey) +
                     " AND proc_state != 'W' AND read_state = '0'";
 
-                nRowsAffected = DbUtil.fnExecuteCommand(ref this.sqlConn, sSql, m_DbCommandTimeout);
+                nRowsAffected = DbUtil.fnExecuteCommand(ref conn, sSql, m_DbCommandTimeout);
 
                 sSql =
                     "UPDATE " + sMasterTable + " SET last_rtime=GETDATE() " +
                     "WHERE dockey = " + StringLib.AddQuotation(sDocKey) + " ";
 
-                nRowsAffected = DbUtil.fnExecuteCommand(ref this.sqlConn, sSql, m_DbCommandTimeout);
+                nRowsAffected = DbUtil.fnExecuteCommand(ref conn, sSql, m_DbCommandTimeout);
                 if (nRowsAffected <= 0)
                 {
                     throw new Exception("");
