@@ -217,9 +217,21 @@ namespace DRABETRO.AlriLia.ClassLibrary {
             // </GenerateIssueId>
 
             XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.LoadXml(procApi.ReturnValue.ToString());
-            XmlNode xmlIssueIdNode = xmlDoc.SelectSingleNode("/GenerateIssueId/IssueId");
-            string sIssueId = xmlIssueIdNode.InnerText.Trim();
+            string sIssueId;
+            try {
+                xmlDoc.LoadXml(procApi.ReturnValue.ToString());
+                XmlNode xmlIssueIdNode = xmlDoc.SelectSingleNode("/GenerateIssueId/IssueId");
+                if (xmlIssueIdNode == null) {
+                    procRtn.IsError = true;
+                    procRtn.ReturnMessage = procApi.ReturnValue.ToString();
+                    return procRtn;
+                }
+                sIssueId = xmlIssueIdNode.InnerText.Trim();
+            } catch (XmlException ex) {
+                procRtn.IsError = true;
+                procRtn.ReturnMessage = ex.Message;
+                return procRtn;
+            }
 
 
             lsLogMsg += "xmlDoc.OuterXml:" + xmlDoc.OuterXml + "\n";
