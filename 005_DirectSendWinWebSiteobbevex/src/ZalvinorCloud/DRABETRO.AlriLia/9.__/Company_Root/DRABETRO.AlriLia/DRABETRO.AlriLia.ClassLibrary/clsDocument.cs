@@ -286,7 +286,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                         sbQuery_Mast.Append(",");
 
                     string sVal = hMasterData[sKey].ToString().Trim() == "" ? "NULL" : "'" + StringLib.AddQuotation(hMasterData[sKey].ToString().Trim()) + "'";
-                    sbQuery_Mast.Append(" " + StringLib.AddQuotation(sKey.Trim()) + " = " + sVal + " ");
+                    sbQuery_Mast.Append(" [" + sKey.Trim().Replace("]", "]]") + "] = " + sVal + " ");
                 }
             }
 
@@ -429,7 +429,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                         }
                     }
                     
-                    if (cn3Conn != null)
+                    if (cn2Conn != null && cn3Conn != null)
                     {
                         //slave table 데이터 수정
                         sTmpSqlState = "UPDATE " + (sBuyGubn == "0" ? BUYCONSIGN_TABLE : CONSIGN_TABLE) +
