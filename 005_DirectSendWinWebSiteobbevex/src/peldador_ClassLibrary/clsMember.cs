@@ -477,6 +477,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
             {
                 procReturnInfo.IsError = true;
                 procReturnInfo.ReturnMessage = "대상 회원을 찾을 수 없습니다.";
+                procReturnInfo.SqlQuery = sSql;
+                return procReturnInfo;
             }
             #endregion
 
@@ -602,7 +604,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
             {
                 if (sMemName == "Y")
                 {
-                    sbCondition.Append(" mem_name LIKE '%" + sKeyword_f + "%' ");
+                    sbCondition.Append(" (mem_owner_name LIKE '%" + sKeyword_f + "%' OR mem_bupin_name LIKE '%" + sKeyword_f + "%') ");
                 }
                 if (sMemID == "Y")
                 {
