@@ -107,12 +107,18 @@ namespace DRABETRO.AlriLia.ClassLibrary
                     {
                         conn.Open();
 
-                        string taxBillNtsDocListSql = "\r\nSELECT \r\n    issue_id, return_state, receipt_id, refsubmit_id, ntsrespon_time, process_statuscode, ntstax_doctype, create_time, dockey, procresult_time, failreson_statuscode \r\n\r\nFROM \r\n    ntstaxinvoice \r\n\r\nWHERE \r\n    create_time > @SearchRangeLimit \r\n    AND \r\n    create_time < @ExpectedResponseArrivedTime\r\n    AND \r\n    (failreson_statuscode is null OR failreson_statuscode = '')\r\n";
-                        TimeSpan timeSpan = new TimeSpan(Int32.Parse(expectedResponseArrivedTimeInHour), 0, 0);
-                        DateTime expectedResponseArrivedTime = DateTime.Now.Subtract(timeSpan);
-                        string expectedResponseArrivedTimeString = expectedResponseArrivedTime.ToString("yyyy-MM-dd HH:mm:ss");
+                        string taxBillNtsDocListSql = "\r\nSELECT \r\n    issue_id, return_state, receipt_id, refsubmit_id, ntsrespon_time, process_statuscode, ntstax_doctype, create_time, dockey, procresult_time, failreson_statuscode \r\n\r\nFROM \r\n    ntstaxinvoice \r\n\r\nWHERE \r\n    (@SearchRangeLimit IS NULL OR create_time > @SearchRangeLimit) \r\n    AND \r\n    (@ExpectedResponseArrivedTime IS NULL OR create_time < @ExpectedResponseArrivedTime)\r\n    AND \r\n    (failreson_statuscode is null OR failreson_statuscode = '')\r\n";
+                        object expectedResponseArrivedTimeString = DBNull.Value;
+                        if (!String.IsNullOrEmpty(expectedResponseArrivedTimeInHour))
+                        {
+                            TimeSpan timeSpan = new TimeSpan(Int32.Parse(expectedResponseArrivedTimeInHour), 0, 0);
+                            DateTime expectedResponseArrivedTime = DateTime.Now.Subtract(timeSpan);
+                            expectedResponseArrivedTimeString = expectedResponseArrivedTime.ToString("yyyy-MM-dd HH:mm:ss");
+                        }
 
-                        DataTable taxBillNtsDocListDt = DBLib.ExecuteQueryAsDataTable(taxBillNtsDocListSql, conn, new SqlParameter("@SearchRangeLimit", searchRangeLimit.Replace(".", "-")), new SqlParameter("@ExpectedResponseArrivedTime", expectedResponseArrivedTimeString));
+                        object searchRangeLimitValue = String.IsNullOrEmpty(searchRangeLimit) ? (object)DBNull.Value : searchRangeLimit.Replace(".", "-");
+
+                        DataTable taxBillNtsDocListDt = DBLib.ExecuteQueryAsDataTable(taxBillNtsDocListSql, conn, new SqlParameter("@SearchRangeLimit", searchRangeLimitValue), new SqlParameter("@ExpectedResponseArrivedTime", expectedResponseArrivedTimeString));
 
                         if (taxBillNtsDocListDt.Rows.Count > 0)
                         {
