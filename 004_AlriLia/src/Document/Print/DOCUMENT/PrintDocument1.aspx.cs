@@ -238,7 +238,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                             {
                                 param.Append("&");
                             }
-                            param.Append(key + "=" + values[inx]);
+                            param.Append(key + "=" + HttpUtility.UrlEncode(values[inx], Encoding.Default));
                         }
                     }
                     else
@@ -247,7 +247,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
                         {
                             param.Append("&");
                         }
-                        param.Append(key + "=" + requestParam.GetString(key));
+                        param.Append(key + "=" + HttpUtility.UrlEncode(requestParam.GetString(key), Encoding.Default));
                     }
                 }
             }
