@@ -99,6 +99,10 @@ namespace AlriLia.Tests
             Assert.Equal(2, Count(list, "//DT/ROW"));
             Assert.Equal("2", list.Column("total_count"));
             Assert.Equal(2, Count(Member("mode", "MULTILIST", "page__lines", "2", "page__pg", "1").Expect("OK"), "//DT/ROW"));
+
+            // 회원명 검색은 대표자명과 법인명에서 찾는다.
+            Member("mode", "UPDATE", "mem_no", memNo, "mem_id", c.MemId, "mem_pwd", "pw" + c.SinchNo, "mem_saup_no", c.SaupNo, "mem_owner_name", "최" + c.SinchNo).Expect("OK");
+            Assert.Equal(1, Count(Member("mode", "SIMPLELIST", "search__keyword", "최" + c.SinchNo, "search__mem_name", "Y").Expect("OK"), "//DT/ROW"));
         }
 
         [Fact]

@@ -96,6 +96,14 @@ namespace AlriLia.Tests
             Assert.Equal(new[] { k1, k3 }, Rows(found, "dockey"));
             Assert.Equal("2", found.Column("total_count"));
             Assert.Equal(new[] { k2 }, Rows(Doc(c, "mode", "MULTILIST", "search__wdate1", "2026.10.01", "search__wdate2", "2026.10.01"), "dockey"));
+            Assert.Equal(new[] { "가나상사", "다라상사", "가나물산" }, Rows(Doc(c, "mode", "SIMPLELIST", "orderby__ordname", "dockey", "orderby__ordtype", "ASC"), "firm_name"));
+
+            // 매입 목록의 상호 검색은 공급자 상호로 세며, 총 건수도 목록과 같다.
+            Contract buyer = Site.NewContract();
+            NewDoc(c, "1", "받는상사", "2026.10.04", "doc__regist_no", buyer.SaupNo, "doc__proc_state", "S");
+            XmlDocument bought = Doc(buyer, "mode", "MULTILIST", "buy_gubn", "1", "search__keyword", "테스트상사" + c.SinchNo, "search__firm_name", "Y");
+            Assert.Single(Rows(bought, "dockey"));
+            Assert.Equal("1", bought.Column("total_count"));
         }
         [Fact]
         public void J08_View_DetailStateSenderAndProvider()

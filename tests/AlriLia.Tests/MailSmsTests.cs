@@ -105,6 +105,12 @@ namespace AlriLia.Tests
                 "user_emails", cc).Expect("OK");
             Assert.Contains("admin" + c.SinchNo, MailsTo(cc, header: "Cc").Single());
 
+            // 참조 목록 끝의 구분자는 빈 주소가 아니라 없는 것으로 본다.
+            string cc2 = "cc2" + c.SinchNo + "@example.com";
+            Site.Post("_mailsend.aspx", "mode", "SENDMAILMANAGERAUTHINFO", "mst_key", Site.MasterKey, "sinch_no", c.SinchNo, "send_type", "2",
+                "user_emails", cc2 + ";").Expect("OK");
+            Assert.Contains("admin" + c.SinchNo, MailsTo(cc2, header: "Cc").Single());
+
             Assert.Equal("메일발송 형식(send_type) 지정은 필수 입니다.",
                 Site.Post("_mailsend.aspx", "mode", "SENDMAILJOINMEMBER", "mst_key", Site.MasterKey, "mem_no", memNo).Expect("FAIL").Msg());
         }
