@@ -139,6 +139,8 @@ namespace AlriLia.Tests
 
             // 매입 전용 신청을 유료로 전환하고, 해지 신청하면 서비스 조회가 거절된다.
             string recvOnly = SinchService(memNo, NewSaupNo(), "bill_recv_mode_yn", "Y");
+            string chosen = NewSaupNo().Substring(1, 6);
+            Assert.Equal(chosen, SinchService(memNo, NewSaupNo(), "bill_recv_mode_yn", "Y", "sinch_no", chosen));  // 지정한 신청번호로 신청된다.
             Svc("mode", "CONVERTSERVICE", "sinch_no", recvOnly, "svcunit_code", "102", "pay_method", "1", "use_amt", "20000").Expect("OK");
             Assert.Equal("전환하려는 서비스가 매입세금계산서 전용 서비스가 아닙니다.",
                 Svc("mode", "CONVERTSERVICE", "sinch_no", recvOnly, "svcunit_code", "102", "pay_method", "1", "use_amt", "20000").Expect("FAIL").Msg());

@@ -1322,6 +1322,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
 						sSQL = "SELECT ISNULL(REPLICATE('0', 6 - LEN(CONVERT(VARCHAR, MAX(sinch_no) + 1 ))) + CONVERT(VARCHAR, MAX(sinch_no) + 1 ), '000001') "+"FROM sinchmst";
 						sNewSinchNo = DbUtil.fnGetScalarValue(ref sqlConn, sSQL, false, m_IsWriteEventLog, m_DbCommandTimeout);
 					}
+					else
+					{
+						sNewSinchNo = hData.GetString("sinch_no").Trim();
+					}
 					if(sNewSinchNo.Equals(string.Empty))
 					{
 						throw new Exception("서비스 신청번호를 생성하는 중 오류가 발생하였습니다.");
