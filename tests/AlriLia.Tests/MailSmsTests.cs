@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -56,7 +57,12 @@ namespace AlriLia.Tests
             string dockey = NtsTests.InsertTaxInvoice(c, "123-45-67890", recv);
 
             Site.Post("_document.aspx", "mode", "SEND", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "mng_id", "admin" + c.SinchNo,
-                "dockey", dockey, "sms_send_yn", "Y").Expect("OK");
+                "dockey", dockey, "sms_send_yn", "Y", "send_mng_id", "sender1", "send_mng_name", "송신자", "send_mng_dept", "영업부").Expect("OK");
+            using (SqlConnection conn = new SqlConnection("user id=sa;password=alrilia;initial catalog=tax" + c.SinchNo + ";data source=127.0.0.1"))
+            {
+                conn.Open();
+                Assert.Equal("sender1/송신자/영업부", new SqlCommand("SELECT send_mng_id + '/' + send_mng_name + '/' + send_mng_dept FROM sendtaxlog WHERE doc_key = '" + dockey + "'", conn).ExecuteScalar());
+            }
             string mail = MailsTo(recv).Single();
             Assert.Contains("10,000", mail);
             Assert.Contains("1,000", mail);

@@ -407,8 +407,8 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             //회원 정보 반환함.
             UserInfo userData = (UserInfo)pri.ReturnValue;
             userData.SendMngId = m_hParamData.GetString("send_mng_id");
-            userData.SendMngId = m_hParamData.GetString("send_mng_name");
-            userData.SendMngId = m_hParamData.GetString("send_mng_dept");
+            userData.SendMngName = m_hParamData.GetString("send_mng_name");
+            userData.SendMngDept = m_hParamData.GetString("send_mng_dept");
             pri.ReturnValue = userData;
 
             userinfo = (UserInfo)pri.ReturnValue;
