@@ -265,8 +265,16 @@ namespace AlriLia.Tests
             badBill[badBill.Count - 5] = "외상";
             Assert.Contains("alert(\"2번째 행의 영수/청구 입력 형식이 올바르지 않습니다.(영수/청구 중 택1)\");",
                 Upload(c, "_bulk_bill.aspx", Tsv(DocHeader(false), badBill)));
+
+            // 앞 행이 등록된 뒤 다음 행이 틀리면 앞 행도 남기지 않는다.
+            Assert.Contains("alert(\"3번째 행의 사업자등록번호 항목이 형식에 일치하지 않습니다.\");", Upload(c, "_bulk_taxbill.aspx",
+                Tsv(DocHeader(true), DocRow(true, "매출처", "3234567806", "2026.02.01", 1000, 100), bad), "buy_gubn", "0"));
+            Assert.Contains("alert(\"3번째 행의 영수/청구 입력 형식이 올바르지 않습니다.(영수/청구 중 택1)\");", Upload(c, "_bulk_bill.aspx",
+                Tsv(DocHeader(false), DocRow(false, "매출처", "3234567807", "2026.02.01", 1000, 0), badBill)));
             XmlDocument sales = Site.Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "date_from", "2026.01.01", "date_to", "2026.12.31");
             Assert.Equal("0", Stat(sales, "SALES", "31", "doc_cnt"));
+            XmlDocument bills = Site.Call(c, "_statistics.aspx", "mode", "SALESSUMMARY", "doc_gubn", "2", "date_from", "2026.01.01", "date_to", "2026.12.31");
+            Assert.Equal("0", Stat(bills, "SALES", "31", "doc_cnt"));
         }
 
         [Fact]

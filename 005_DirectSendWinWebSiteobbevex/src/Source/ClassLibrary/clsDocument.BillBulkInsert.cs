@@ -113,6 +113,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
 
                 int nrow = 0;
+                System.Collections.Generic.List<string> lstDocKey = new System.Collections.Generic.List<string>();  // 등록된 문서키
 
                 try
                 {
@@ -556,6 +557,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                                 {
                                     throw new Exception(procReturnInfo1.ReturnMessage);
                                 }
+                                lstDocKey.Add(procReturnInfo1.ReturnValue.ToString());
 
                                 nrow++;
                             }
@@ -564,6 +566,8 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 }
                 catch (Exception ex)
                 {
+                    // 앞서 등록된 계산서를 삭제해 파일 전체를 등록하지 않은 상태로 되돌린다.
+                    foreach (string sDocKey in lstDocKey) Delete("0", sDocKey);
                     throw ex;
                 }
 

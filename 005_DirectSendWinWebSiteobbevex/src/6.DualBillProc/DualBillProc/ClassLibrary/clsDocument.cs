@@ -253,6 +253,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 string sStampId = stampInfo.ReturnValue.ToString();
           
                 int nRowCnt = 0;
+                System.Collections.Generic.List<string> lstDocKey = new System.Collections.Generic.List<string>();  // 등록된 문서키
 
                 try
                 {
@@ -874,12 +875,15 @@ namespace DRABETRO.AlriLia.ClassLibrary
 
                         ProcReturnInfo rtnMsg = Insert(sSinchNo, sBuyGubn, mailHashtable, dtTemp);
                         if (rtnMsg.IsError) throw new Exception(rtnMsg.ReturnMessage);
+                        lstDocKey.Add(rtnMsg.ReturnValue.ToString());
 
                         nRowCnt = nRowCnt + 1;
                     }
                 }
                 catch (Exception exError)
                 {
+                    // 앞서 등록된 문서를 삭제해 파일 전체를 등록하지 않은 상태로 되돌린다.
+                    foreach (string sDocKey in lstDocKey) Delete(sBuyGubn, sDocKey);
                     throw exError;
                 }
 
