@@ -51,6 +51,17 @@ namespace AlriLia.Tests
         }
 
         [Fact]
+        public void ExecuteTransaction_OnAnOpenConnection_RunsTheQueries()
+        {
+            SqlConnection conn = UserDb();
+            DataSet ds = new DataSet();
+            DbUtil.fnGetDataSet(ref conn, "SELECT 1 AS a", ref ds);  // 연결을 열어 둔 채 돌아온다.
+
+            Assert.Equal("1", DbUtil.fnExecuteTransaction(ref conn, new System.Collections.Generic.List<string> { "INSERT INTO item (item) VALUES ('열린연결품목')" }, true, null));
+            Assert.Equal("1", DbUtil.fnGetScalarValue(ref conn, "SELECT COUNT(*) FROM item WHERE item = '열린연결품목'", "0", null));
+        }
+
+        [Fact]
         public void TranExecuteCommand_RolledBack_LeavesNoRow()
         {
             SqlConnection conn = UserDb();

@@ -581,7 +581,8 @@ namespace DRABETRO.AlriLia.ClassLibrary {
             SqlCommand cmd = sqlConn.CreateCommand();
             cmd.CommandTimeout = GetCommandTimeout(dbCommandTimeout);
 
-            sqlConn.Open();
+            if (sqlConn.State == ConnectionState.Closed)
+                sqlConn.Open();
             SqlTransaction tran = sqlConn.BeginTransaction(IsolationLevel.ReadUncommitted);
 
             cmd.Connection = sqlConn;
