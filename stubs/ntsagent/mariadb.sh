@@ -2,7 +2,7 @@
 # MariaDB for the NTS agent stand-in (database `ntsagent`, hosts.md 6):  mariadb.sh start DATADIR
 # Initialises DATADIR once, then runs mariadbd in the foreground (exec, so the caller's $! is its PID) on
 # 127.0.0.1:3306 with its socket and pid file in DATADIR. On every start the init file makes database ntsagent
-# and gives root@localhost and root@127.0.0.1 the password of the connection string in _document.aspx.cs.
+# and gives root@localhost and root@127.0.0.1 the password of the NtsAgentMySql connection string in web/Web.config.
 [ "$1" = start ] && [ -n "$2" ] || { echo "usage: $0 start DATADIR" >&2; exit 2; }
 D=$(realpath -m "$2")
 PW='<password>'

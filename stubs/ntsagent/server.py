@@ -14,7 +14,7 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from xml.sax.saxutils import escape
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-# The password literal of the connection string hard-coded in _document.aspx.cs getMysqlConnect().
+# The password of the NtsAgentMySql connection string in web/Web.config (read by _document.aspx.cs getMysqlConnect()).
 MYSQL_USER, MYSQL_PASSWORD = 'root', '<password>'
 SMTP_SERVER = ('127.0.0.1', 25)    # the mail agent's SMTP server (aiosmtpd, started by start.sh)
 XML_DECL = '<?xml version="1.0" encoding="utf-8"?>'

@@ -547,7 +547,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
         private MySqlConnection getMysqlConnect()
         {
-            string constr = "SERVER=ntsagent.example;DATABASE=ntsagent;UID=root;PASSWORD=<password>;";
+            string constr = System.Configuration.ConfigurationManager.ConnectionStrings["NtsAgentMySql"].ConnectionString;
             MySqlConnection conn = null;
             try
             {
