@@ -460,7 +460,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
             try
             {
                 string test = System.Web.HttpContext.Current.Request.Url.AbsoluteUri;
-                string pvstr = System.Web.HttpContext.Current.Request.Url.AbsoluteUri.ToLower().Substring(0, System.Web.HttpContext.Current.Request.Url.AbsoluteUri.ToLower().IndexOf("/api") + 4);
+                string pvstr = Settings.SiteUrl;
                 string file_id = print_issue_id.Value;
                 if (file_id == "")
                 {
@@ -491,7 +491,7 @@ namespace DRABETRO.AlriLia.Application.Web.Api
 
 
 
-                ImageURL = string.Format(pvstr + "/DocImg.aspx?color={0}&print={1}&acckey={2}", color, "0", acckey.Value);
+                ImageURL = string.Format(pvstr + "/DocImg.aspx?color={0}&print={1}&acckey={2}", color, "0", HttpUtility.UrlEncode(acckey.Value));
 
                 image = iTextSharp.text.Image.GetInstance(ImageURL);
                 cell = new PdfPCell(image);
