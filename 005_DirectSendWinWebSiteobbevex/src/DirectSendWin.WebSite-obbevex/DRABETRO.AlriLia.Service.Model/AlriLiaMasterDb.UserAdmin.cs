@@ -49,6 +49,10 @@ namespace DRABETRO.AlriLia.ClassLibrary
                 + StringLib.AddQuotation(userAdmin.MngDept) + "','"
                 + StringLib.AddQuotation(userAdmin.MngEmail) + "')",
                 "사용자측 관리자 정보를 등록하지 못했습니다.");
+
+            // 등록된 행의 일련번호(Sid) 로 갱신/삭제하므로 새 일련번호를 객체에 반영합니다.
+            userAdmin.Sid = Convert.ToInt32(DbUtil.fnGetScalarValue(ref m_MasterDbConn, "SELECT MAX(sid) FROM " + clsCommon.ACCOUNT_TABLE
+                + " WHERE sinch_no = '" + StringLib.AddQuotation(userAdmin.SinchNo) + "' AND mng_id = '" + StringLib.AddQuotation(userAdmin.MngId) + "'", null, null));
         }
 
         /// <summary>

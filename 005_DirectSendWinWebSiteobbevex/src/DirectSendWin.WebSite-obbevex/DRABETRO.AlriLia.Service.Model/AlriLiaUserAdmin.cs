@@ -12,7 +12,7 @@ namespace DRABETRO.AlriLia.ClassLibrary
         /// <summary>
         /// 일련번호.
         /// </summary>
-        public int Sid { get; private set; }
+        public int Sid { get; internal set; }
 
         /// <summary>
         /// 해당 사용자 관리자가 관리하는 서비스 고유번호.
