@@ -58,9 +58,8 @@ namespace AlriLia.Tests
 
             Site.Post("_document.aspx", "mode", "SEND", "sinch_no", c.SinchNo, "svc_key", c.SvcKey, "mng_id", "admin" + c.SinchNo,
                 "dockey", dockey, "sms_send_yn", "Y", "send_mng_id", "sender1", "send_mng_name", "송신자", "send_mng_dept", "영업부").Expect("OK");
-            using (SqlConnection conn = new SqlConnection("user id=sa;password=alrilia;initial catalog=tax" + c.SinchNo + ";data source=127.0.0.1"))
+            using (SqlConnection conn = Site.UserDb(c))
             {
-                conn.Open();
                 Assert.Equal("sender1/송신자/영업부", new SqlCommand("SELECT send_mng_id + '/' + send_mng_name + '/' + send_mng_dept FROM sendtaxlog WHERE doc_key = '" + dockey + "'", conn).ExecuteScalar());
             }
             string mail = MailsTo(recv).Single();

@@ -93,9 +93,8 @@ namespace AlriLia.Tests
             Assert.Equal("3", WaitForResult(c, dockey).Column("NTS_return_state"));
 
             // 하루 전에 접수만 되고 결과가 오지 않은 신고로 되돌린다; refsubmit_id 가 없으니 에이전트의 MySQL 에서 찾아야 한다.
-            using (SqlConnection conn = new SqlConnection("user id=sa;password=alrilia;initial catalog=tax" + c.SinchNo + ";data source=127.0.0.1"))
+            using (SqlConnection conn = Site.UserDb(c))
             {
-                conn.Open();
                 new SqlCommand("UPDATE ntstaxinvoice SET return_state='1', refsubmit_id=NULL, failreson_statuscode=NULL, " +
                     "create_time=DATEADD(day,-1,GETDATE()) WHERE dockey=" + dockey, conn).ExecuteNonQuery();
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -44,6 +45,14 @@ namespace AlriLia.Tests
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "start.sh")))
                 dir = dir.Parent;
             return Path.Combine(dir.FullName, "run");
+        }
+
+        /// <summary>계약의 사용자 DB(tax + 신청번호)에 연 연결.</summary>
+        public static SqlConnection UserDb(Contract c)
+        {
+            SqlConnection conn = new SqlConnection("user id=sa;password=alrilia;initial catalog=tax" + c.SinchNo + ";data source=127.0.0.1");
+            conn.Open();
+            return conn;
         }
 
         public static XmlDocument Post(string page, params string[] fields)
